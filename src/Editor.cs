@@ -232,6 +232,14 @@ namespace WindowsApplication1
 			WriteFlash(GetOffset("Users", "Partycje", 0), (ushort)0);
 			WriteFlash(GetOffset("Users", "Partycje", 1), (ushort)0xFFFF);
 
+			for (i = 0; i < 2; i++)
+			{
+				Variable User = Variables[VarToI("Users", "Nazwa")];
+				int Record = User.SectionPtr + i * User.SectionSize;
+				Flash[Record] = 0; Flash[Record + 1] = 3; Flash[Record + 2] = (byte)i;
+				for (int j = 1; j < User.SectionSize; j++) Flash[Record] += Flash[Record + j];
+			}
+
 			EnableEditor();
 
 			print("Nowa pamięć została wygenerowana\r\n");
@@ -371,7 +379,7 @@ namespace WindowsApplication1
 			OpenPort();
 
 			OpenPort_DisableEnableLocalButtons();
-			WizardWindow.OpenPort_DisableEnableLocalButtons();
+			WizardWindow?.OpenPort_DisableEnableLocalButtons();
 
 		}
 
@@ -381,7 +389,7 @@ namespace WindowsApplication1
 			ClosePort();
 
 			ClosePort_DisableEnableLocalButtons();
-			WizardWindow.ClosePort_DisableEnableLocalButtons();
+			WizardWindow?.ClosePort_DisableEnableLocalButtons();
 
 		}
 

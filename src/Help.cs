@@ -69,7 +69,7 @@ namespace WindowsApplication1 {
                 " przy ul. Przykładowej 1. \r\nWszelkie prawa zastrzeżone.";
             this.label2.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
             // HelpPictureBox
-            this.HelpPictureBox.Image = global::CallaviaEditor.Properties.GlobalResources.Display_128x128;
+            this.HelpPictureBox.Image = global::WindowsApplication1.GlobalResources.Display_128x128;
             this.HelpPictureBox.Location = new System.Drawing.Point(15, 37);
             this.HelpPictureBox.Name = "HelpPictureBox";
             this.HelpPictureBox.Size = new System.Drawing.Size(128, 128);

@@ -498,6 +498,7 @@ namespace WindowsApplication1
                     else if (panel.Name == "Remote")
                     {
                         PopulateFlowSection(Remote, 0);
+                        ShowOnlyThisPanel(Panels, e.Node.Name);
                     }
                     else if (panel.Name == "Sensors")
                     {
@@ -509,6 +510,7 @@ namespace WindowsApplication1
                     else if (panel.Name == "Schedule")
                     {
                         PopulateFlowSection(Schedule, 0);
+                        ShowOnlyThisPanel(Panels, e.Node.Name);
                         ShowOnlyThisPanel(ExtraPanels, "Schedule");
                         ShowExtraTab(null, EventArgs.Empty);
                     }

@@ -428,7 +428,7 @@ namespace WindowsApplication1 {
             InitializeFieldGrid(Main, "Warunki", 4, MainNames);
 
 
-            Main.CurrentCell.Selected = false;
+            if (Main.CurrentCell != null) Main.CurrentCell.Selected = false;
 
             for (int k = 0; k < Main.Columns.Count; k++)
                 for (int l = 0; l < Main.Rows.Count; l++)
