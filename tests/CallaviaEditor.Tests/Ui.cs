@@ -181,11 +181,18 @@ namespace CallaviaEditor.Tests
             return Run(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && Which(f)));
         }
 
-        /// <summary>Answers the next message box whose caption is the editor's with the given result.</summary>
-        public static void Answer(DialogResult Result)
+        /// <summary>Answers the next message box of the editor with the given result and returns its text
+        /// (Mono's MessageBox is a Form that keeps the text in msgbox_text).</summary>
+        public static string Answer(DialogResult Result)
         {
-            WaitFor(() => Application.OpenForms.Cast<Form>().Any(f => f.Visible && f.Text == "Edytor pamięci Callavia"));
-            Run(() => Application.OpenForms.Cast<Form>().First(f => f.Visible && f.Text == "Edytor pamięci Callavia").DialogResult = Result);
+            Form Box = null;
+            WaitFor(() => (Box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.Text == "Edytor pamięci Callavia")) != null);
+            return Run(() =>
+            {
+                string Text = (string)Box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Box);
+                Box.DialogResult = Result;
+                return Text;
+            });
         }
     }
 }
