@@ -27,10 +27,12 @@ namespace CallaviaPanel
         public PanelStandIn(int Port, string ImageFile)
         {
             this.ImageFile = ImageFile;
+            for (int i = 0; i < Image.Length; i++) Image[i] = 0xFF;
             if (ImageFile != null && File.Exists(ImageFile))
-                Buffer.BlockCopy(File.ReadAllBytes(ImageFile), 0, Image, 0, Image.Length);
-            else
-                for (int i = 0; i < Image.Length; i++) Image[i] = 0xFF;
+            {
+                byte[] Stored = File.ReadAllBytes(ImageFile);
+                Buffer.BlockCopy(Stored, 0, Image, 0, Math.Min(Stored.Length, Image.Length));
+            }
             Listener = new TcpListener(IPAddress.Loopback, Port);
         }
 
