@@ -127,11 +127,11 @@ namespace WindowsApplication1
     					if(Variables[VariableIndex].Section == "Schedule" && Variables[VariableIndex].Name == "Rok") Value += 2000;		
     					if(Variables[VariableIndex].Section == "Tukans" && Variables[VariableIndex].Name == "Adres fizyczny")
     					{
-    						cGrid["Col" + VariableIndex.ToString(), k].Value = Value - 1;
+    						cGrid["Col" + VariableIndex.ToString(), k].Value = (Value - 1).ToString();
     					}
     					else
     					{
-					    	cGrid["Col" + VariableIndex.ToString(), k].Value = Value;
+					    	cGrid["Col" + VariableIndex.ToString(), k].Value = Value.ToString();
     					}
     				}
     			}

@@ -549,17 +549,17 @@ namespace WindowsApplication1
             {
                 if (NewValue.ToString() != null && NewValue.ToString() != "" && !NewValue.ToString().Equals(OldValue.ToString()))
                 {
+                    if (Variables[index].Section == "Sensors") Flash[Variables[index].SectionPtr + row * Variables[index].SectionSize + 1] = 0;
+                    else if (Variables[index].Section == "Zones") Flash[Variables[index].SectionPtr + row * Variables[index].SectionSize + 1] = 1;
+                    else if (Variables[index].Section == "Partitions") Flash[Variables[index].SectionPtr + row * Variables[index].SectionSize + 1] = 2;
+                    else if (Variables[index].Section == "Users") Flash[Variables[index].SectionPtr + row * Variables[index].SectionSize + 1] = 3;
+                    Flash[Variables[index].SectionPtr + row * Variables[index].SectionSize + 2] = (byte)e.RowIndex;
                     byte sectionrecordcs = 0;
                     for (int i = 1; i < Variables[index].SectionSize; i++)
                     {
                         sectionrecordcs += Flash[Variables[index].SectionPtr + row * Variables[index].SectionSize + i];
                     }
                     Flash[Variables[index].SectionPtr + row * Variables[index].SectionSize + 0] = sectionrecordcs;
-                    if (Variables[index].Section == "Sensors") Flash[Variables[index].SectionPtr + row * Variables[index].SectionSize + 1] = 0;
-                    else if (Variables[index].Section == "Zones") Flash[Variables[index].SectionPtr + row * Variables[index].SectionSize + 1] = 1;
-                    else if (Variables[index].Section == "Partitions") Flash[Variables[index].SectionPtr + row * Variables[index].SectionSize + 1] = 2;
-                    else if (Variables[index].Section == "Users") Flash[Variables[index].SectionPtr + row * Variables[index].SectionSize + 1] = 3;
-                    Flash[Variables[index].SectionPtr + row * Variables[index].SectionSize + 2] = (byte)e.RowIndex;
                 }
             }
         }

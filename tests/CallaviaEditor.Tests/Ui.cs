@@ -164,6 +164,33 @@ namespace CallaviaEditor.Tests
             Grid.CurrentCell = Grid[0, Row];
         }
 
+        /// <summary>Raises a control's event through its protected On... method, as the window system does.</summary>
+        public static void Raise(object Target, string Method, EventArgs Args)
+        {
+            for (Type T = Target.GetType(); T != null; T = T.BaseType)
+            {
+                MethodInfo On = T.GetMethod(Method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly, null, new[] { Args.GetType() }, null);
+                if (On != null) { On.Invoke(Target, new object[] { Args }); return; }
+            }
+            throw new ArgumentException(Method);
+        }
+
+        /// <summary>Picks an item of a flow-panel combo: enter, choose, leave.</summary>
+        public static void Choose(Cell Cell, string Text)
+        {
+            Raise(Cell.Combo, "OnEnter", EventArgs.Empty);
+            Cell.Combo.SelectedItem = Text;
+            Raise(Cell.Combo, "OnValidated", EventArgs.Empty);
+        }
+
+        /// <summary>Types into a flow-panel text box: enter, type, leave.</summary>
+        public static void Type(Cell Cell, string Text)
+        {
+            Raise(Cell.Box, "OnEnter", EventArgs.Empty);
+            Cell.Box.Text = Text;
+            Raise(Cell.Box, "OnValidated", EventArgs.Empty);
+        }
+
         /// <summary>Waits until the condition holds, failing after the timeout.</summary>
         public static void WaitFor(Func<bool> Condition, int Milliseconds = 15000)
         {

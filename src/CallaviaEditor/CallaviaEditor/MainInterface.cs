@@ -68,7 +68,7 @@ namespace WindowsApplication1 {
 
             int ind1 = VarToI("Groups", "Nazwa");
             int ind2 = VarToI("GroupsExtra", "Wyjścia");
-            int flashptr = Variables[ind1].SectionPtr + unitgroups * Variables[ind1].SectionSize + 28;
+            int flashptr = Variables[ind1].SectionPtr + e.RowIndex * Variables[ind1].SectionSize + 28;
 
             int max = 32;
             for (int i = 0; i < max; i++) {
@@ -76,7 +76,7 @@ namespace WindowsApplication1 {
                     Flash[flashptr + i * Variables[ind2].SectionSize + j] = 255;
                 }
             }
-            DGV["OutsColumn", unitgroups].Value = "0 / " + max;
+            DGV["OutsColumn", e.RowIndex].Value = "0 / " + max;
         }
 
         private void GroupsEnter(object sender, DataGridViewCellEventArgs e) {

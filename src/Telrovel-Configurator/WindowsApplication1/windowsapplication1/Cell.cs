@@ -653,10 +653,10 @@ namespace WindowsApplication1
                             }
                             else if (Section.Name == "Schedule")
                             {
-                                uint CheckSum = (uint)(Flash[Section.Ptr]) |
-                                        (uint)(Flash[Section.Ptr + 1] << 8) |
-                                        (uint)(Flash[Section.Ptr + 2] << 16) |
-                                        (uint)(Flash[Section.Ptr + 3] << 24);
+                                uint CheckSum = (uint)(Flash[Offset - 4]) |
+                                        (uint)(Flash[Offset - 3] << 8) |
+                                        (uint)(Flash[Offset - 2] << 16) |
+                                        (uint)(Flash[Offset - 1] << 24);
 
                                 if (Flash[Offset + i] != 0x00 && Flash[Offset + i] != 0xFF && CheckSum == 0x5A6996A5U)
                                     break;
@@ -833,7 +833,8 @@ namespace WindowsApplication1
                     else if (Section.Name == "Schedule" && Name == "Date")			//do wpisania daty w tabelce harmonogramu
                     {
                         uint data = 0x00000000;
-                        System.DateTime date = System.DateTime.ParseExact(Box.Text, "dd.MM.yyyy", null);
+                        System.DateTime date;
+                        if (!System.DateTime.TryParseExact(Box.Text, "d.M.yyyy", null, System.Globalization.DateTimeStyles.None, out date)) return;
                         data |= (byte)(date.Year - 2000);
                         data |= (uint)(date.Month << 8);
                         data |= (uint)(date.Day << 16);
@@ -843,7 +844,8 @@ namespace WindowsApplication1
                     else if (Section.Name == "Schedule" && Name == "Time")	//do wpisania czasu w tabelce harmonogramu
                     {
                         ushort czas = 0x0000;
-                        System.DateTime godz = System.DateTime.ParseExact(Box.Text, "HH:mm", null);
+                        System.DateTime godz;
+                        if (!System.DateTime.TryParseExact(Box.Text, "H:m", null, System.Globalization.DateTimeStyles.None, out godz)) return;
                         czas |= (ushort)godz.Hour;
                         czas |= (ushort)(godz.Minute << 8);
                         byte[] buf = BitConverter.GetBytes(czas);
