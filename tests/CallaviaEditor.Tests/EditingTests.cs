@@ -15,11 +15,6 @@ namespace CallaviaEditor.Tests
     /// </summary>
     public class EditingTests
     {
-        static byte[] Bytes(MainInterface Mi, int Offset, int Count)
-        {
-            return Ui.Flash(Mi).Skip(Offset).Take(Count).ToArray();
-        }
-
         static byte Checksum(MainInterface Mi, int Record, int Size)
         {
             byte Sum = 0;
@@ -38,24 +33,24 @@ namespace CallaviaEditor.Tests
                     Ui.Select(Mi, "Zones");
                     DataGridView Zones = Ui.Grid(Mi, "Zones");
                     Ui.Edit(Mi, Zones, Ui.Col(Mi, "Zones", "Nazwa"), 1, "Łąka");
-                    Assert.Equal(new byte[] { 0xA3, 0xB9, (byte)'k', (byte)'a', 0 }, Bytes(Mi, 0x620 + 3, 5));
-                    Assert.Equal(new byte[] { 1, 1 }, Bytes(Mi, 0x620 + 1, 2));
+                    Assert.Equal(new byte[] { 0xA3, 0xB9, (byte)'k', (byte)'a', 0 }, Ui.Bytes(Mi, 0x620 + 3, 5));
+                    Assert.Equal(new byte[] { 1, 1 }, Ui.Bytes(Mi, 0x620 + 1, 2));
                     Assert.Equal(Checksum(Mi, 0x620, 32), Ui.Flash(Mi)[0x620]);
-                    Assert.Equal(new byte[4], Bytes(Mi, 0x620 + 20, 4));
+                    Assert.Equal(new byte[4], Ui.Bytes(Mi, 0x620 + 20, 4));
                     Ui.Call(Mi, "PopulateGrid", "Zones");
                     Assert.Equal("Łąka", Zones[Ui.Col(Mi, "Zones", "Nazwa"), 1].Value);
 
                     Ui.Raise(Zones, "OnCellContentClick", new DataGridViewCellEventArgs(1, 1));
-                    Assert.All(Bytes(Mi, 0x620, 32), b => Assert.Equal(0xFF, b));
+                    Assert.All(Ui.Bytes(Mi, 0x620, 32), b => Assert.Equal(0xFF, b));
                     Assert.Equal("", Zones[Ui.Col(Mi, "Zones", "Nazwa"), 1].Value);
 
                     Ui.Select(Mi, "Logic");
                     Ui.Edit(Mi, Ui.Grid(Mi, "Logic"), Ui.Col(Mi, "Logic", "Prawidłowa"), 2, "Prawidłowa");
-                    Assert.Equal(new byte[] { 0x65, 0xA9, 0x69, 0x5A }, Bytes(Mi, 0x1800 + 2 * 176 + 20, 4));
+                    Assert.Equal(new byte[] { 0x65, 0xA9, 0x69, 0x5A }, Ui.Bytes(Mi, 0x1800 + 2 * 176 + 20, 4));
 
                     Ui.Select(Mi, "Battery");
                     Ui.Edit(Mi, Ui.Grid(Mi, "Battery"), Ui.Col(Mi, "Battery", "Pojemność"), 0, "1200");
-                    Assert.Equal(new byte[] { 0xB0, 0x04 }, Bytes(Mi, 0x20, 2));
+                    Assert.Equal(new byte[] { 0xB0, 0x04 }, Ui.Bytes(Mi, 0x20, 2));
                 });
             }
             finally { Ui.Close(Mi); }
@@ -73,22 +68,22 @@ namespace CallaviaEditor.Tests
                     DataGridView Users = Ui.Grid(Mi, "Users");
                     Ui.Edit(Mi, Users, Ui.Col(Mi, "Users", "Pierwsze Hasło"), 0, "12a4");
                     Ui.Edit(Mi, Users, Ui.Col(Mi, "Users", "Drugie Hasło"), 0, "12");
-                    Assert.Equal(Encoding.ASCII.GetBytes("1234\0"), Bytes(Mi, 0x100 + 21, 5));
-                    Assert.Equal(Encoding.ASCII.GetBytes("1234\0"), Bytes(Mi, 0x100 + 32, 5));
+                    Assert.Equal(Encoding.ASCII.GetBytes("1234\0"), Ui.Bytes(Mi, 0x100 + 21, 5));
+                    Assert.Equal(Encoding.ASCII.GetBytes("1234\0"), Ui.Bytes(Mi, 0x100 + 32, 5));
 
                     Ui.Select(Mi, "Battery");
                     DataGridView Battery = Ui.Grid(Mi, "Battery");
                     Ui.Edit(Mi, Battery, Ui.Col(Mi, "Battery", "Pojemność"), 0, "dużo");
-                    Assert.Equal(new byte[] { 0, 0 }, Bytes(Mi, 0x20, 2));
+                    Assert.Equal(new byte[] { 0, 0 }, Ui.Bytes(Mi, 0x20, 2));
                     Ui.Edit(Mi, Battery, Ui.Col(Mi, "Battery", "Pojemność"), 0, "70000");
-                    Assert.Equal(new byte[] { 0xFF, 0xFF }, Bytes(Mi, 0x20, 2));
+                    Assert.Equal(new byte[] { 0xFF, 0xFF }, Ui.Bytes(Mi, 0x20, 2));
 
                     Ui.Select(Mi, "Display");
                     DataGridView Display = Ui.Grid(Mi, "Display");
                     Ui.Edit(Mi, Display, Ui.Col(Mi, "Display", "Adres"), 0, "3");
                     Ui.Edit(Mi, Display, Ui.Col(Mi, "Display", "Adres"), 1, "3");
-                    Assert.Equal(new byte[] { 2 }, Bytes(Mi, 0x5600 + 17, 1));
-                    Assert.Equal(new byte[] { 0xFF }, Bytes(Mi, 0x5600 + 20 + 17, 1));
+                    Assert.Equal(new byte[] { 2 }, Ui.Bytes(Mi, 0x5600 + 17, 1));
+                    Assert.Equal(new byte[] { 0xFF }, Ui.Bytes(Mi, 0x5600 + 20 + 17, 1));
                 });
                 string Log = Ui.Log(Mi);
                 Assert.Contains("W polu należy wprowadzać tylko cyfry", Log);
@@ -133,7 +128,7 @@ namespace CallaviaEditor.Tests
                     Assert.Equal(1, ZoneSensors.RowCount);
                     Assert.Equal("Drzwi", ZoneSensors[1, 0].Value);
                     Tick(ZoneSensors, 0);
-                    Assert.Equal(new byte[] { 0x80, 0, 0, 0 }, Bytes(Mi, 0x600 + 20, 4));
+                    Assert.Equal(new byte[] { 0x80, 0, 0, 0 }, Ui.Bytes(Mi, 0x600 + 20, 4));
                     Assert.Equal(Checksum(Mi, 0x600, 32), Ui.Flash(Mi)[0x600]);
                     Zones.CurrentCell = Zones[Ui.Col(Mi, "Zones", "Nazwa"), 0];
                     Zones.CurrentCell = Zones[Ui.Col(Mi, "Zones", "Czujniki"), 0];
@@ -163,7 +158,7 @@ namespace CallaviaEditor.Tests
                     Assert.True(UserPartitions.Enabled);
                     Assert.Equal("Dom", UserPartitions[1, 0].Value);
                     Tick(UserPartitions, 0);
-                    Assert.Equal(new byte[] { 0x00, 0x80 }, Bytes(Mi, 0x100 + 2 * 64 + 45, 2));
+                    Assert.Equal(new byte[] { 0x00, 0x80 }, Ui.Bytes(Mi, 0x100 + 2 * 64 + 45, 2));
                     Assert.Equal(Checksum(Mi, 0x180, 64), Ui.Flash(Mi)[0x180]);
                 });
             }

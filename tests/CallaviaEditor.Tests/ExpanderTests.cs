@@ -10,11 +10,6 @@ namespace CallaviaEditor.Tests
     /// <summary>Expander cards, TUKAN modules, output groups and output options, edited in their panels.</summary>
     public class ExpanderTests
     {
-        static byte[] Bytes(MainInterface Mi, int Offset, int Count)
-        {
-            return Ui.Flash(Mi).Skip(Offset).Take(Count).ToArray();
-        }
-
         static object Panel(MainInterface Mi, string Name)
         {
             return Ui.Field<object>(Mi, Name);
@@ -46,7 +41,7 @@ namespace CallaviaEditor.Tests
                     Assert.Equal(8, Names.RowCount);
                     Assert.Equal("WY1", Names["IDs", 0].Value);
                     Ui.Edit(Mi, Names, "Names", 0, "Brama");
-                    Assert.Equal(new byte[] { (byte)'B', (byte)'r', (byte)'a', (byte)'m', (byte)'a', 0 }, Bytes(Mi, 0x3800, 6));
+                    Assert.Equal(new byte[] { (byte)'B', (byte)'r', (byte)'a', (byte)'m', (byte)'a', 0 }, Ui.Bytes(Mi, 0x3800, 6));
                     Assert.Equal(1, Ui.Flash(Mi)[Exp + 18]);
                     Assert.Equal("1 / 8", Cards["IOsColumn", 0].Value);
 
@@ -56,28 +51,28 @@ namespace CallaviaEditor.Tests
                     Leave(Gsm.PIN, "12a4");
                     Assert.Equal(0xFF, Ui.Flash(Mi)[0x5400 + 4]);
                     Leave(Gsm.PIN, "4321");
-                    Assert.Equal(new byte[] { (byte)'4', (byte)'3', (byte)'2', (byte)'1', 0 }, Bytes(Mi, 0x5400 + 4, 5));
+                    Assert.Equal(new byte[] { (byte)'4', (byte)'3', (byte)'2', (byte)'1', 0 }, Ui.Bytes(Mi, 0x5400 + 4, 5));
 
                     Ui.Edit(Mi, Cards, Type, 2, "Karta sieci LAN");
                     ExpLAN Lan = (ExpLAN)Panel(Mi, "ExpLAN");
                     Ui.Raise(Lan.Active, "OnClick", EventArgs.Empty);
                     Leave(Lan.IP, "192.168.1.10");
                     Leave(Lan.RSAd, "0102" + new string('0', 60));
-                    Assert.Equal(new byte[] { 0x5A, 0x5A, 0xA5, 0xA5 }, Bytes(Mi, 0x5500, 4));
-                    Assert.Equal(new byte[] { 10, 1, 168, 192 }, Bytes(Mi, 0x5500 + 12, 4));
-                    Assert.Equal(new byte[] { 0x02, 0x01 }, Bytes(Mi, 0x5500 + 24 + 30, 2));
+                    Assert.Equal(new byte[] { 0x5A, 0x5A, 0xA5, 0xA5 }, Ui.Bytes(Mi, 0x5500, 4));
+                    Assert.Equal(new byte[] { 10, 1, 168, 192 }, Ui.Bytes(Mi, 0x5500 + 12, 4));
+                    Assert.Equal(new byte[] { 0x02, 0x01 }, Ui.Bytes(Mi, 0x5500 + 24 + 30, 2));
 
                     Ui.Edit(Mi, Cards, Type, 3, "Karta magistrali TUKAN");
                     Ui.Edit(Mi, Cards, Type, 4, "Karta magistrali TUKAN");
                     ExpTUKAN Tukan = (ExpTUKAN)Panel(Mi, "ExpTUKAN");
                     Cards.CurrentCell = Cards[Type, 3];
                     Leave(Tukan.NetAddr, "0.0.0.5");
-                    Assert.Equal(new byte[] { 5, 0, 0, 0 }, Bytes(Mi, Exp + 3 * 64 + 28, 4));
+                    Assert.Equal(new byte[] { 5, 0, 0, 0 }, Ui.Bytes(Mi, Exp + 3 * 64 + 28, 4));
                     Ui.Select(Mi, "Tukans");
                     Ui.Select(Mi, "Exp");
                     Cards.CurrentCell = Cards[Type, 4];
                     Leave(Tukan.NetAddr, "0.0.0.5");
-                    Assert.Equal(new byte[] { 0xFF, 0xFF, 0xFF, 0xFF }, Bytes(Mi, Exp + 4 * 64 + 28, 4));
+                    Assert.Equal(new byte[] { 0xFF, 0xFF, 0xFF, 0xFF }, Ui.Bytes(Mi, Exp + 4 * 64 + 28, 4));
 
                     const int Module = 0x22B00 + 41;
                     Ui.Select(Mi, "Tukans");
@@ -88,7 +83,7 @@ namespace CallaviaEditor.Tests
                     Ui.Choose(Blinds.Cells[0][0], "Aktywne");
                     Ui.Type(Blinds.Cells[0][1], "Roleta");
                     Ui.Type(Blinds.Cells[0][2], "30");
-                    Assert.Equal(new byte[] { 0x01, 0xFF, 1, (byte)'R' }, Bytes(Mi, Module, 4));
+                    Assert.Equal(new byte[] { 0x01, 0xFF, 1, (byte)'R' }, Ui.Bytes(Mi, Module, 4));
                     Assert.Equal(6, Ui.Flash(Mi)[Module + 20]);
 
                     const int Group = 0x2400;
@@ -104,7 +99,7 @@ namespace CallaviaEditor.Tests
                     string Output = Ui.Col(Mi, "GroupsExtra", "Wyjścia");
                     Assert.Contains("1. Karta A, Wyjścia sterowane, Brama", ((DataGridViewComboBoxColumn)Outputs.Columns[Output]).Items.Cast<string>());
                     Ui.Edit(Mi, Outputs, Output, 0, "1. Karta A, Wyjścia sterowane, Brama");
-                    Assert.Equal(new byte[] { 0x10, 3, 0 }, Bytes(Mi, Group + 28, 3));
+                    Assert.Equal(new byte[] { 0x10, 3, 0 }, Ui.Bytes(Mi, Group + 28, 3));
                     Assert.Equal("1 / 32", Groups[7, 0].Value);
                     Outputs.CurrentCell = Outputs[Output, 1];
                     Outputs.BeginEdit(false);
@@ -113,7 +108,7 @@ namespace CallaviaEditor.Tests
 
                     Groups.CurrentCell = Groups[7, 1];
                     Ui.Edit(Mi, Groups, Ui.Col(Mi, "Groups", "Typ"), 0, "Rolety");
-                    Assert.Equal(new byte[] { 0xFF, 0xFF, 0xFF }, Bytes(Mi, Group + 28, 3));
+                    Assert.Equal(new byte[] { 0xFF, 0xFF, 0xFF }, Ui.Bytes(Mi, Group + 28, 3));
                     Assert.Equal("0 / 32", Groups[7, 0].Value);
 
                     Ui.Select(Mi, "Outputs");
@@ -121,7 +116,7 @@ namespace CallaviaEditor.Tests
                     Assert.True(Options.Panel.Visible && Options.chb2_out1.Checked);
                     Ui.Raise(Options.chb2_out1, "OnClick", EventArgs.Empty);
                     Ui.Raise(Options.chb1_out2, "OnClick", EventArgs.Empty);
-                    Assert.Equal(new byte[] { 0xFD, 0xFE }, Bytes(Mi, 0x68, 2));
+                    Assert.Equal(new byte[] { 0xFD, 0xFE }, Ui.Bytes(Mi, 0x68, 2));
                 });
                 string Log = Ui.Log(Mi);
                 Assert.Contains("Błąd wprowadzania kodu PIN - kod PIN składa się z czterech cyfr", Log);

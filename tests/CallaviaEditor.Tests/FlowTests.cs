@@ -116,7 +116,7 @@ namespace CallaviaEditor.Tests
                     Ui.Choose(Flow(Mi, "Schedule").Cells[1][0], "Uzbrój partycję");
                     return Flow(Mi, "Schedule").Cells[1].ToArray();
                 });
-                Assert.Equal(new byte[] { 0xA5, 0x96, 0x69, 0x5A, 1 }, Ui.Flash(Mi).Skip(Row1).Take(5).ToArray());
+                Assert.Equal(new byte[] { 0xA5, 0x96, 0x69, 0x5A, 1 }, Ui.Bytes(Mi, Row1, 5));
 
                 Ui.Post(() => Ui.Raise(Cells[1].Box, "OnEnter", EventArgs.Empty));
                 MonthCalendarDialog Calendar = Dialog<MonthCalendarDialog>();
@@ -128,7 +128,7 @@ namespace CallaviaEditor.Tests
                 Ui.Run(() => { Clock.Picker.Value = new DateTime(2027, 3, 5, 7, 45, 0); Clock.DialogResult = DialogResult.OK; });
                 Ui.WaitFor(() => Cells[2].Box.Text == "07:45");
                 Ui.Run(() => Ui.Raise(Cells[2].Box, "OnValidated", EventArgs.Empty));
-                Assert.Equal(new byte[] { 27, 3, 5, 7, 45 }, Ui.Flash(Mi).Skip(Row1 + 5).Take(5).ToArray());
+                Assert.Equal(new byte[] { 27, 3, 5, 7, 45 }, Ui.Bytes(Mi, Row1 + 5, 5));
 
                 Ui.Run(() =>
                 {
@@ -172,7 +172,7 @@ namespace CallaviaEditor.Tests
                 Ui.Run(() => Calendar.DialogResult = DialogResult.Cancel);
                 Ui.WaitFor(() => !Calendar.Visible);
                 Ui.Run(() => Ui.Raise(Date.Box, "OnValidated", EventArgs.Empty));
-                Assert.Equal(new byte[] { 0xFF, 0xFF, 0xFF }, Ui.Flash(Mi).Skip(0x5200 + 64 + 5).Take(3).ToArray());
+                Assert.Equal(new byte[] { 0xFF, 0xFF, 0xFF }, Ui.Bytes(Mi, 0x5200 + 64 + 5, 3));
             }
             finally { Ui.Close(Mi); }
         }

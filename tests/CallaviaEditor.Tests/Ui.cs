@@ -106,6 +106,11 @@ namespace CallaviaEditor.Tests
             return Field<byte[]>(Mi, "Flash");
         }
 
+        public static byte[] Bytes(MainInterface Mi, int Offset, int Count)
+        {
+            return Flash(Mi).Skip(Offset).Take(Count).ToArray();
+        }
+
         public static T Field<T>(object Owner, string Name)
         {
             return (T)Owner.GetType().GetField(Name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(Owner);
