@@ -38,7 +38,7 @@ namespace WindowsApplication1
 
 		public void InitializeTime(int SystemTime)
 		{
-			if (TrStopBtn.InvokeRequired) {
+			if (InvokeRequired) {
 				TimeHandler d = new TimeHandler(InitializeTime);
 				this.Invoke(d, new object[] { SystemTime });
 			}
@@ -54,7 +54,7 @@ namespace WindowsApplication1
 			int Packets;
 			float Sum;
 			
-			if (TrStopBtn.InvokeRequired) {
+			if (InvokeRequired) {
 				TimeHandler d = new TimeHandler(ProgressRealized);
 				this.Invoke(d, new object[] { SystemTime });
 			}
@@ -89,7 +89,7 @@ namespace WindowsApplication1
 
 		public void TimeoutOccured()
 		{
-			if (TrStopBtn.InvokeRequired) {
+			if (InvokeRequired) {
 				Delegate d = new Delegate(TimeoutOccured);
 				this.Invoke(d);
 			}
@@ -108,7 +108,7 @@ namespace WindowsApplication1
 
 		public void TransmissionCompleted()
 		{
-			if (TrStopBtn.InvokeRequired) {
+			if (InvokeRequired) {
 				Delegate d = new Delegate(TransmissionCompleted);
 				this.Invoke(d);
 			}

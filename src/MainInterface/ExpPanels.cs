@@ -25,6 +25,12 @@ namespace WindowsApplication1
             Header.AutoSize = true;
             Panel.Controls.Add(Header);
             NextTop += 26;
+            // pola ukrytego panelu nie są sprawdzane (Mono przy zamykaniu okna sprawdza także ukryte pola)
+            Panel.VisibleChanged += (s, e) =>
+            {
+                foreach (Control Field in Panel.Controls)
+                    Field.CausesValidation = Panel.Visible;
+            };
         }
 
         protected CheckBox AddCheckBox(string Text)
@@ -46,6 +52,7 @@ namespace WindowsApplication1
             Lab.Width = 100;
             TextBox Box = new TextBox();
             Box.Name = Name;
+            Box.CausesValidation = false;
             Box.Location = new Point(110, NextTop);
             Box.Width = 140;
             Panel.Controls.Add(Lab);

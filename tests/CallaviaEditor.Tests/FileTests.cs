@@ -63,7 +63,7 @@ namespace CallaviaEditor.Tests
         }
 
         [Fact]
-        public void ClosingWithAnOpenImageAsksAndNoKeepsTheWindow()
+        public void ClosingWithAnOpenImageAsksNoKeepsTheWindowYesCloses()
         {
             MainInterface Mi = Ui.Editor();
             try
@@ -74,6 +74,9 @@ namespace CallaviaEditor.Tests
                 Assert.Equal("Plik z pamięcią jest otwarty, czy chcesz wyjść?", Ui.Answer(DialogResult.No));
                 Ui.WaitFor(() => !Box.Visible);
                 Assert.True(Ui.Run(() => Mi.Visible && !Mi.IsDisposed));
+                Ui.Post(() => Ui.Menu(Mi, "ExitItem").PerformClick());
+                Ui.Answer(DialogResult.Yes);
+                Ui.WaitFor(() => !Mi.Visible);
             }
             finally { Ui.Close(Mi); }
         }
