@@ -136,6 +136,11 @@ namespace CallaviaEditor.Tests
         {
             TreeView Tv = Field<TreeView>(Mi, "TV");
             Tv.SelectedNode = Nodes(Tv.Nodes).First(n => n.Name == Node);
+            // A user's next click comes after the 1 ms hide timer has stopped itself, as here.
+            System.Timers.Timer Clock = Field<System.Timers.Timer>(Mi, "Clock");
+            for (int i = 0; Clock.Enabled && i < 1000; i++) Thread.Sleep(1);
+            Thread.Sleep(20);
+            Application.DoEvents();
         }
 
         public static IEnumerable<TreeNode> Nodes(TreeNodeCollection Level)
