@@ -342,7 +342,7 @@ namespace WindowsApplication1
 			{
 				int x = i % ColumnCount;
 				int y = i / ColumnCount;
-				int CheckBoxWidth = 0 + 20;
+				int CheckBoxWidth = (Type.GetType("Mono.Runtime") == null ? 0 : GridWidthPadding) + 20; //Mono rysuje pole na środku komórki, bez względu na Padding
 				
 				Grid.Columns[x].Width = GridWidthPadding + 5 + CheckBoxWidth;
 				((DataGridViewCheckBoxCell)Grid[x, y]).Style.Padding = new Padding(0, 0, Grid.Columns[x].Width - (5+20), 0);

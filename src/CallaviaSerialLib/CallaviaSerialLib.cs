@@ -372,6 +372,8 @@ namespace WindowsApplication1
         {//Podpięcie zdarzenia CurrentCellDirtyStateChanged do eventu CurrentCellDirtyStateChanged w obiektach określonej formatki (tylko do obiektów DataGridViewComboBox)
             Grid.CurrentCellDirtyStateChanged -= OnClickUpdateGrid;
             Grid.CurrentCellDirtyStateChanged += OnClickUpdateGrid;
+            if (Type.GetType("Mono.Runtime") != null)//Mono nie zgłasza CurrentCellDirtyStateChanged, a pole zmienia stan dopiero po BeginEdit - zatwierdzenie po kliknięciu pola
+                Grid.CellContentClick += OnClickUpdateGrid;
         }
         void OnClickUpdateGrid(object sender,EventArgs e)
         {//Obsługa zdarzenia click-update (CurrentCellDirtyStateChanged z unhookiem) dla tabel

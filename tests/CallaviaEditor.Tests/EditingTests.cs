@@ -100,12 +100,6 @@ namespace CallaviaEditor.Tests
             return (DataGridView)Ui.Field<List<Panel>>(Mi, "ExtraPanels")[Variables[(int)Ui.Call(Mi, "VarToI", Section, Name)].ExtraIndex].Controls[0];
         }
 
-        static void Tick(DataGridView Picker, int Row)
-        {
-            Picker[2, Row].Value = true;
-            Ui.Raise(Picker, "OnCellValidated", new DataGridViewCellEventArgs(2, Row));
-        }
-
         [Fact]
         public void BitfieldPickersWriteTheTickedBitAndShowItAgain()
         {
@@ -127,7 +121,7 @@ namespace CallaviaEditor.Tests
                     DataGridView ZoneSensors = Picker(Mi, "Zones", "Czujniki");
                     Assert.Equal(1, ZoneSensors.RowCount);
                     Assert.Equal("Drzwi", ZoneSensors[1, 0].Value);
-                    Tick(ZoneSensors, 0);
+                    Ui.Click(ZoneSensors, 2, 0);
                     Assert.Equal(new byte[] { 0x80, 0, 0, 0 }, Ui.Bytes(Mi, 0x600 + 20, 4));
                     Assert.Equal(Checksum(Mi, 0x600, 32), Ui.Flash(Mi)[0x600]);
                     Zones.CurrentCell = Zones[Ui.Col(Mi, "Zones", "Nazwa"), 0];
@@ -144,11 +138,12 @@ namespace CallaviaEditor.Tests
                     Partitions.CurrentCell = Partitions[Ui.Col(Mi, "Partitions", "Użytkownicy"), 0];
                     DataGridView PartitionUsers = Picker(Mi, "Partitions", "Użytkownicy");
                     Assert.Equal(new[] { "Jan" }, Enumerable.Range(0, PartitionUsers.RowCount).Select(r => PartitionUsers[1, r].Value));
-                    Tick(PartitionUsers, 0);
                     Assert.Equal(0x60, Ui.Flash(Mi)[0x400 + 24]);
+                    Ui.Click(PartitionUsers, 2, 0);
+                    Assert.Equal(0x40, Ui.Flash(Mi)[0x400 + 24]);
                     Partitions.CurrentCell = Partitions[Ui.Col(Mi, "Partitions", "Nazwa"), 0];
                     Partitions.CurrentCell = Partitions[Ui.Col(Mi, "Partitions", "Użytkownicy"), 0];
-                    Assert.Equal(true, PartitionUsers[2, 0].Value);
+                    Assert.Equal(false, PartitionUsers[2, 0].Value);
 
                     Ui.Select(Mi, "Users");
                     DataGridView UserPartitions = Picker(Mi, "Users", "Partycje Uzbrajanie");
@@ -157,9 +152,12 @@ namespace CallaviaEditor.Tests
                     Users.CurrentCell = Users[Ui.Col(Mi, "Users", "Partycje Uzbrajanie"), 2];
                     Assert.True(UserPartitions.Enabled);
                     Assert.Equal("Dom", UserPartitions[1, 0].Value);
-                    Tick(UserPartitions, 0);
+                    Ui.Click(UserPartitions, 2, 0);
                     Assert.Equal(new byte[] { 0x00, 0x80 }, Ui.Bytes(Mi, 0x100 + 2 * 64 + 45, 2));
                     Assert.Equal(Checksum(Mi, 0x180, 64), Ui.Flash(Mi)[0x180]);
+                    Ui.Click(UserPartitions, 2, 0);
+                    Assert.Equal(new byte[] { 0x00, 0x00 }, Ui.Bytes(Mi, 0x100 + 2 * 64 + 45, 2));
+                    Assert.Equal(false, UserPartitions[2, 0].Value);
                 });
             }
             finally { Ui.Close(Mi); }

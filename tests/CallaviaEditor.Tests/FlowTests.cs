@@ -46,17 +46,17 @@ namespace CallaviaEditor.Tests
                     Assert.Equal("1", Ui.Grid(Mi, "Logic")[Ui.Col(Mi, "Logic", "Warunki"), 0].Value.ToString());
 
                     Enter(Mi, "Logic", "Tryb", 0);
-                    Ui.Field<Field>(Mi, "LogicModeField").Grids[0][0, 0].Value = true;
+                    Ui.Click(Ui.Field<Field>(Mi, "LogicModeField").Grids[0], 0, 0);
                     Assert.Equal(0x01, At(Mi, Logic + 24));
                     Enter(Mi, "Logic", "Czas", 0);
                     Field Time = Ui.Field<Field>(Mi, "LogicTimeField");
-                    Time.Grids[0][0, 0].Value = true;
+                    Ui.Click(Time.Grids[0], 0, 0);
                     Assert.True(Time.Grids[1].Visible);
                     Assert.False(Time.Grids[2].Visible);
                     Assert.Equal(0x01, At(Mi, Logic + 25));
                     Enter(Mi, "Logic", "Tablica Prawdy", 0);
-                    Ui.Field<Field>(Mi, "LogicTruthTableField").Grids[0][1, 2].Value = true;
-                    Assert.Equal(0x02, At(Mi, Logic + 30 + 1));
+                    Ui.Click(Ui.Field<Field>(Mi, "LogicTruthTableField").Grids[0], 1, 1);
+                    Assert.Equal(0x20, At(Mi, Logic + 30));
 
                     const int Sequence = 0x1E00;
                     Ui.Select(Mi, "Sequence");

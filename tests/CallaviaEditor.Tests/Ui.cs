@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -183,6 +184,19 @@ namespace CallaviaEditor.Tests
                 if (On != null) { On.Invoke(Target, new object[] { Args }); return; }
             }
             throw new ArgumentException(Method);
+        }
+
+        /// <summary>Clicks a cell's tick box with the left button as the window system does: the button goes down and up,
+        /// through WndProc, on whatever control lies topmost at the centre of the box (a label laid over it takes the click).</summary>
+        public static void Click(DataGridView Grid, int Column, int Row)
+        {
+            Rectangle Box = Grid[Column, Row].ContentBounds;
+            Point At = Grid.GetCellDisplayRectangle(Column, Row, false).Location + new Size(Box.X + Box.Width / 2, Box.Y + Box.Height / 2);
+            Control Target = Grid.GetChildAtPoint(At, GetChildAtPointSkip.Invisible) ?? Grid;
+            if (Target != Grid) At -= new Size(Target.Location);
+            MethodInfo WndProc = typeof(Control).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic);
+            foreach (int Msg in new[] { 0x0201, 0x0202 }) // WM_LBUTTONDOWN, WM_LBUTTONUP
+                WndProc.Invoke(Target, new object[] { Message.Create(Target.Handle, Msg, (IntPtr)(Msg == 0x0201 ? 1 : 0), (IntPtr)((At.Y << 16) | At.X)) });
         }
 
         /// <summary>Picks an item of a flow-panel combo: enter, choose, leave.</summary>
