@@ -270,12 +270,12 @@ namespace WindowsApplication1
 								DialogResult.Cancel)
 				{
 
-					for (int i = 0; i < Flash.Length; i++)
-						Flash[i] = 0;
-
 					return;
 
 				}
+
+			for (int i = 0; i < Flash.Length; i++)
+				Flash[i] = 0;
 
 			SaveCallaviaItem.Enabled = false;
 			UploadItem.Enabled = false;
@@ -321,7 +321,7 @@ namespace WindowsApplication1
 		public void OpenPort()
 		{
 
-			if (PortName.Length <= 0 || (PortIsOpened = Protocol.OpenPort(PortName)))
+			if (PortName.Length <= 0 || Protocol.OpenPort(PortName))
 				print("Port " + PortName + " nie może być otwarty.\r\n");
 			else
 			{
@@ -377,6 +377,8 @@ namespace WindowsApplication1
 
 			PortName = PortNameCombo.Text;
 			OpenPort();
+			if (!PortIsOpened)
+				return;
 
 			OpenPort_DisableEnableLocalButtons();
 			WizardWindow?.OpenPort_DisableEnableLocalButtons();

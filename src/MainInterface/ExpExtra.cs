@@ -546,22 +546,22 @@ namespace WindowsApplication1
 
         private void LANSecuredChanged(object sender, EventArgs e)
         {
-            byte secured;
+            UInt32 secured;
             if (this.ExpLAN.Secured.CheckState == CheckState.Checked) secured = 1;
             else secured = 0;
 
-            Flash[this.ExpLAN.SecuredOffset] = secured;
-            printhex(this.ExpLAN.SecuredOffset, 1);
+            Buffer.BlockCopy(BitConverter.GetBytes(secured), 0, Flash, this.ExpLAN.SecuredOffset, 4);
+            printhex(this.ExpLAN.SecuredOffset, 4);
         }
 
         private void LANStaticIPChanged(object sender, EventArgs e)
         {
-            byte staticIP;
+            UInt32 staticIP;
             if (this.ExpLAN.StaticIP.CheckState == CheckState.Checked) staticIP = 1;
             else staticIP = 0;
 
-            Flash[this.ExpLAN.StaticIPOffset] = staticIP;
-            printhex(this.ExpLAN.StaticIPOffset, 1);
+            Buffer.BlockCopy(BitConverter.GetBytes(staticIP), 0, Flash, this.ExpLAN.StaticIPOffset, 4);
+            printhex(this.ExpLAN.StaticIPOffset, 4);
         }
 
         private void ValidateGSM(object sender, CancelEventArgs e)

@@ -246,6 +246,7 @@ namespace WindowsApplication1
                     Variables[i].Name == "Partycje Rozbrajanie" ||
                     Variables[i].Name == "Partycje Czyszczenie Alarmu" ||
                     Variables[i].Name == "Partycje Blokowanie Czujnikow")
+                || Variables[i].Section == "Partitions" && Variables[i].ExtraSection == "Users"
                 )
             {
                 if (Grid[e.ColumnIndex, e.RowIndex].Value.ToString() == "True")

@@ -235,10 +235,10 @@ namespace WindowsApplication1
 					string III = "";
 					if (g > 0) III += g;
 					if (ToInt(Node["Function" + III]["id"].InnerText) == 21) {
-						for (int i = 0; i < Node["Function"]["Items"].ChildNodes.Count; i++)
+						for (int i = 0; i < Node["Function" + III]["Items"].ChildNodes.Count; i++)
 							InitializeFlowRow(Section, i, Node);
-						for (int i = 0; i < Node["Function"]["Items"].ChildNodes.Count; i++) {
-							AddFunctionArgs(Section, Node["Function"]["Items"].ChildNodes[i]["Args"]);
+						for (int i = 0; i < Node["Function" + III]["Items"].ChildNodes.Count; i++) {
+							AddFunctionArgs(Section, Node["Function" + III]["Items"].ChildNodes[i]["Args"]);
 						}
 						break;
 					}

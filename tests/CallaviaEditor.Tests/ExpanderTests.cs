@@ -56,6 +56,9 @@ namespace CallaviaEditor.Tests
                     Ui.Edit(Mi, Cards, Type, 2, "Karta sieci LAN");
                     ExpLAN Lan = (ExpLAN)Panel(Mi, "ExpLAN");
                     Ui.Raise(Lan.Active, "OnClick", EventArgs.Empty);
+                    foreach (CheckBox Box in new[] { Lan.Secured, Lan.StaticIP, Lan.Secured, Lan.StaticIP })
+                        Ui.Raise(Box, "OnClick", EventArgs.Empty);
+                    Assert.Equal(new byte[8], Ui.Bytes(Mi, 0x5500 + 4, 8));
                     Leave(Lan.IP, "192.168.1.10");
                     Leave(Lan.RSAd, "0102" + new string('0', 60));
                     Assert.Equal(new byte[] { 0x5A, 0x5A, 0xA5, 0xA5 }, Ui.Bytes(Mi, 0x5500, 4));
@@ -85,6 +88,15 @@ namespace CallaviaEditor.Tests
                     Ui.Type(Blinds.Cells[0][2], "30");
                     Assert.Equal(new byte[] { 0x01, 0xFF, 1, (byte)'R' }, Ui.Bytes(Mi, Module, 4));
                     Assert.Equal(6, Ui.Flash(Mi)[Module + 20]);
+                    Ui.Type(Blinds.Cells[0][2], "abc");
+                    Assert.True(Blinds.Cells[0][2].Box.Text == "30" && Ui.Flash(Mi)[Module + 20] == 6);
+                    Ui.Edit(Mi, Modules, Ui.Col(Mi, "Tukans", "Typ"), 1, "Termostat");
+                    Modules.CurrentCell = Modules["IOsColumn", 1];
+                    FlowSection Thermostat = Ui.Field<System.Collections.Generic.Dictionary<int, FlowSection>>(Mi, "TukansIOsSettings")[14];
+                    Ui.Choose(Thermostat.Cells[0][0], "Aktywne");
+                    string Shown = Thermostat.Cells[0][2].Box.Text;
+                    Ui.Type(Thermostat.Cells[0][2], "");
+                    Assert.Equal(Shown, Thermostat.Cells[0][2].Box.Text);
 
                     const int Group = 0x2400;
                     Ui.Select(Mi, "Groups");
@@ -121,6 +133,8 @@ namespace CallaviaEditor.Tests
                 string Log = Ui.Log(Mi);
                 Assert.Contains("Błąd wprowadzania kodu PIN - kod PIN składa się z czterech cyfr", Log);
                 Assert.Contains("inna karta TUKAN ma już przydzielony taki adres", Log);
+                Assert.Contains("Wpisana wartość nie jest dodatnią liczbą całkowitą", Log);
+                Assert.Contains("Wpisana wartość nie jest liczbą", Log);
             }
             finally { Ui.Close(Mi); }
         }

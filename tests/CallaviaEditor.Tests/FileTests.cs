@@ -68,8 +68,13 @@ namespace CallaviaEditor.Tests
             MainInterface Mi = Ui.Editor();
             try
             {
-                Ui.Post(() => Ui.Menu(Mi, "ExitItem").PerformClick());
                 Form Box = null;
+                Ui.Post(() => Ui.Call(Mi, "CloseCallaviaItem_Click", null, EventArgs.Empty));
+                Ui.WaitFor(() => (Box = Ui.Dialog(f => f.Text == "Edytor pamięci Callavia")) != null);
+                Assert.Equal("Plik z pamięcią jest otwarty, czy chcesz go zamknąć?", Ui.Answer(DialogResult.Cancel));
+                Ui.WaitFor(() => !Box.Visible);
+                Assert.True(Ui.Run(() => Ui.Flash(Mi)[0] == 0x78 && Ui.Field<TreeView>(Mi, "TV").Visible));
+                Ui.Post(() => Ui.Menu(Mi, "ExitItem").PerformClick());
                 Ui.WaitFor(() => (Box = Ui.Dialog(f => f.Text == "Edytor pamięci Callavia")) != null);
                 Assert.Equal("Plik z pamięcią jest otwarty, czy chcesz wyjść?", Ui.Answer(DialogResult.No));
                 Ui.WaitFor(() => !Box.Visible);

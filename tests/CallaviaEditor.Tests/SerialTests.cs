@@ -62,10 +62,20 @@ namespace CallaviaEditor.Tests
         {
             PanelStandIn Panel = new PanelStandIn(0, null);
             Panel.Start();
-            MainInterface Mi = EditorOn(Panel.Port);
+            TcpListener Closed = new TcpListener(IPAddress.Loopback, 0);
+            Closed.Start();
+            string Refused = "127.0.0.1:" + ((IPEndPoint)Closed.LocalEndpoint).Port;
+            Closed.Stop();
+            Environment.SetEnvironmentVariable("CALLAVIA_PORTS", "127.0.0.1:" + Panel.Port + "," + Refused);
+            MainInterface Mi = Ui.Editor();
             try
             {
-                Assert.Equal("127.0.0.1:" + Panel.Port, Ui.Run(() => Ui.Field<ToolStripComboBox>(Mi, "PortNameCombo").Text));
+                ToolStripComboBox Ports = Ui.Field<ToolStripComboBox>(Mi, "PortNameCombo");
+                Assert.Equal("127.0.0.1:" + Panel.Port, Ui.Run(() => Ports.Text));
+                Ui.Run(() => { Ports.SelectedIndex = 1; Ui.Menu(Mi, "OpenPortItem").PerformClick(); });
+                Assert.Contains("Port " + Refused + " nie może być otwarty.", Ui.Log(Mi));
+                Assert.True(Ui.Run(() => !Mi.isPortOpen() && Ui.Menu(Mi, "OpenPortItem").Available && !Ui.Menu(Mi, "DownloadItem").Enabled));
+                Ui.Run(() => Ports.SelectedIndex = 0);
                 OpenPort(Mi);
                 Assert.Contains("Port 127.0.0.1:" + Panel.Port + " otwarty prawidłowo.", Ui.Log(Mi));
                 Assert.True(Ui.Run(() => Ui.Menu(Mi, "PCModeOffItem").Enabled));

@@ -791,6 +791,11 @@ namespace WindowsApplication1
                     uint ParamValue = 0;
                     if (Section.Name.Contains("TIOBlinds") && (Name == "Time UP" || Name == "Time DOWN"))
                     {
+                        if (!uint.TryParse(Box.Text, out ParamValue))
+                        {
+                            print("Wpisana wartość nie jest dodatnią liczbą całkowitą\r\n");
+                            Box.Text = OldString;
+                        }
                         ParamValue = uint.Parse(Box.Text) / 5;
                         if (ParamValue < Min)
                             ParamValue = Min;
@@ -801,6 +806,11 @@ namespace WindowsApplication1
                     }
                     else if (Section.Name.Contains("TIOBlinds") && Name == "Time PULSE")
                     {
+                        if (!uint.TryParse(Box.Text, out ParamValue))
+                        {
+                            print("Wpisana wartość nie jest dodatnią liczbą całkowitą\r\n");
+                            Box.Text = OldString;
+                        }
                         ParamValue = uint.Parse(Box.Text) / 10;
                         if (ParamValue < Min)
                             ParamValue = Min;
@@ -811,12 +821,22 @@ namespace WindowsApplication1
                     }
                     else if ((Section.Name.Contains("TIOThermometers") || Section.Name.Contains("TIOWPDs")) && (Name == "Min value [C]" || Name == "Max value [C]" || Name == "Delta"))
                     {
+                        if (!float.TryParse(Box.Text, out _))
+                        {
+                            print("Wpisana wartość nie jest liczbą\r\n");
+                            Box.Text = OldString;
+                        }
                         short temperature = (short)Math.Round(float.Parse(Box.Text) * 10);
                         byte[] buf = BitConverter.GetBytes(temperature);
                         System.Buffer.BlockCopy(buf, 0, Flash, Offset, buf.Length);
                     }
                     else if ((Section.Name.Contains("TIOThermometers") || Section.Name.Contains("TIOWPDs")) && Name == "Calibration shift [C]")
                     {
+                        if (!float.TryParse(Box.Text, out _))
+                        {
+                            print("Wpisana wartość nie jest liczbą\r\n");
+                            Box.Text = OldString;
+                        }
                         short temperature = (short)Math.Round(float.Parse(Box.Text) * 10);
                         if (temperature < -100)
                             temperature = -100;
@@ -827,6 +847,11 @@ namespace WindowsApplication1
                     }
                     else if ((Section.Name.Contains("TIOThermometers") || Section.Name.Contains("TIOWPDs")) && (Name == "Min threshold [C]" || Name == "Max threshold [C]"))
                     {
+                        if (!float.TryParse(Box.Text, out _))
+                        {
+                            print("Wpisana wartość nie jest liczbą\r\n");
+                            Box.Text = OldString;
+                        }
                         sbyte temperature = (sbyte)Math.Round(float.Parse(Box.Text));
                         Flash[Offset] = (byte)temperature;
                     }
@@ -1054,7 +1079,7 @@ namespace WindowsApplication1
                             }
                             if (Name == "Variable Operation")
                             {
-                                byte[] IDs = { 1, 2, 3 };
+                                byte[] IDs = { 1, 2, 3, 10, 11 };
                                 List<byte> ids = new List<byte>(IDs);
                                 if (ids.Contains(Flash[Offset]))
                                     Section.Cells[Row][3].Pan.Visible = true;
