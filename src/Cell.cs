@@ -258,20 +258,20 @@ namespace WindowsApplication1
             for (int i = 0; i < ExpansVar.Values.Count; i++)
             if (ExpanderTypeValue == (uint)ExpansVar.Values[i])
             {
-                int Nexus3Index = 0;
-                for (Nexus3Index = 0; Nexus3Index < Variables[VarToI("Exp", "Typ")].Values.Count; Nexus3Index++)
-                if (ExpanderTypeValue == (uint)Variables[VarToI("Exp", "Typ")].Values[Nexus3Index]) break;
+                int TypeIndex = 0;
+                for (TypeIndex = 0; TypeIndex < Variables[VarToI("Exp", "Typ")].Values.Count; TypeIndex++)
+                if (ExpanderTypeValue == (uint)Variables[VarToI("Exp", "Typ")].Values[TypeIndex]) break;
                 List<string> StatesTexts;
                 List<int> StatesValues;
                 if (Cell.Name == "StateLogCondition")
                 {
-                    StatesTexts = ExpStates4ConditionsTexts[Nexus3Index];
-                    StatesValues = ExpStates4ConditionsValues[Nexus3Index];
+                    StatesTexts = ExpStates4ConditionsTexts[TypeIndex];
+                    StatesValues = ExpStates4ConditionsValues[TypeIndex];
                 }
                 else
                 {
-                    StatesTexts = ExpStates4ActionsTexts[Nexus3Index];
-                    StatesValues = ExpStates4ActionsValues[Nexus3Index];
+                    StatesTexts = ExpStates4ActionsTexts[TypeIndex];
+                    StatesValues = ExpStates4ActionsValues[TypeIndex];
                 }
                 int OldWidth = Cell.Pan.Width;
                 Cell.FillCombo(StatesTexts, StatesValues);
@@ -286,20 +286,20 @@ namespace WindowsApplication1
                 byte[] TukansRelayType = BitConverter.GetBytes(TukansOutputs.Values[i]);
                 if (TukansIOsType == TukansRelayType[1])
                 {
-                    int Nexus3Index = 0;
-                    for (Nexus3Index = 0; Nexus3Index < Variables[VarToI("Tukans", "Typ")].Values.Count; Nexus3Index++)
-                    if (TukansIOsType == (uint)Variables[VarToI("Tukans", "Typ")].Values[Nexus3Index]) break;
+                    int TypeIndex = 0;
+                    for (TypeIndex = 0; TypeIndex < Variables[VarToI("Tukans", "Typ")].Values.Count; TypeIndex++)
+                    if (TukansIOsType == (uint)Variables[VarToI("Tukans", "Typ")].Values[TypeIndex]) break;
                     List<string> StatesTexts;
                     List<int> StatesValues;
                     if (Cell.Name == "StateLogCondition")
                     {
-                        StatesTexts = TukansStates4ConditionsTexts[Nexus3Index];
-                        StatesValues = TukansStates4ConditionsValues[Nexus3Index];
+                        StatesTexts = TukansStates4ConditionsTexts[TypeIndex];
+                        StatesValues = TukansStates4ConditionsValues[TypeIndex];
                     }
                     else
                     {
-                        StatesTexts = TukansStates4ActionsTexts[Nexus3Index];
-                        StatesValues = TukansStates4ActionsValues[Nexus3Index];
+                        StatesTexts = TukansStates4ActionsTexts[TypeIndex];
+                        StatesValues = TukansStates4ActionsValues[TypeIndex];
                     }
                     int OldWidth = Cell.Pan.Width;
                     Cell.FillCombo(StatesTexts, StatesValues);
@@ -584,8 +584,8 @@ namespace WindowsApplication1
                                     break;
                                 if (i == Size - 1)
                                 {
-                                    for (int my_i = 0; my_i < Size; ++my_i)
-                                        Flash[Offset + my_i] = 0x00;
+                                    for (int ByteIndex = 0; ByteIndex < Size; ++ByteIndex)
+                                        Flash[Offset + ByteIndex] = 0x00;
                                     Combo.Text = "-";
                                 }
                                 if (i == 0) //updating parent cell counter representing number of active logic functions
@@ -604,8 +604,8 @@ namespace WindowsApplication1
                                     break;
                                 if (i == Size - 1)
                                 {
-                                    for (int my_i = 0; my_i < Size; ++my_i)
-                                        Flash[Offset + my_i] = 0x00;
+                                    for (int ByteIndex = 0; ByteIndex < Size; ++ByteIndex)
+                                        Flash[Offset + ByteIndex] = 0x00;
                                     Combo.Text = "-";
                                 }
                                 if (i == 0)     //updating parent cell counter representing number of active sequence functions
@@ -626,8 +626,8 @@ namespace WindowsApplication1
                                     break;
                                 if (i == Size - 1)
                                 {
-                                    for (int my_i = 0; my_i < Size; ++my_i)
-                                        Flash[Offset + my_i] = 0xFF;
+                                    for (int ByteIndex = 0; ByteIndex < Size; ++ByteIndex)
+                                        Flash[Offset + ByteIndex] = 0xFF;
                                     Combo.Text = "-";
                                 }
                             }
@@ -644,8 +644,8 @@ namespace WindowsApplication1
                                     break;
                                 if (i == Size - 1)
                                 {
-                                    for (int my_i = 0; my_i < Size; ++my_i)
-                                        Flash[Offset + my_i] = 0x00;
+                                    for (int ByteIndex = 0; ByteIndex < Size; ++ByteIndex)
+                                        Flash[Offset + ByteIndex] = 0x00;
                                     Combo.Text = "-";
                                 }
                                 if (i == 0) //updating parent cell counter representing number of active complexstate functions
@@ -662,8 +662,8 @@ namespace WindowsApplication1
                                     break;
                                 else if (i == Size - 1)
                                 {
-                                    for (int my_i = 0; my_i < Size; ++my_i)
-                                        Flash[Offset + my_i] = 0x00;
+                                    for (int ByteIndex = 0; ByteIndex < Size; ++ByteIndex)
+                                        Flash[Offset + ByteIndex] = 0x00;
                                     Combo.Text = "-";
                                 }
                             }
@@ -673,8 +673,8 @@ namespace WindowsApplication1
                                     break;
                                 if (i == Size - 1)
                                 {
-                                    for (int my_i = 0; my_i < Size; ++my_i)
-                                        Flash[Offset + my_i] = 0xFF;
+                                    for (int ByteIndex = 0; ByteIndex < Size; ++ByteIndex)
+                                        Flash[Offset + ByteIndex] = 0xFF;
                                     Combo.Text = "-";
                                 }
                                 if (i == 0 && TukansIOSExtraParentCell != null)     //updating parent cell counter representing number of active TIO functions
@@ -686,8 +686,8 @@ namespace WindowsApplication1
                                     break;
                                 else if (i == Size - 1)
                                 {
-                                    for (int my_i = 0; my_i < Size; ++my_i)
-                                        Flash[Offset + my_i] = 0xFF;
+                                    for (int ByteIndex = 0; ByteIndex < Size; ++ByteIndex)
+                                        Flash[Offset + ByteIndex] = 0xFF;
                                     Combo.Text = "-";
                                 }
                             }

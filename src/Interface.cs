@@ -887,7 +887,7 @@ namespace WindowsApplication1
         public List<int> Columns = new List<int>();
         public List<DataGridView> Grids = new List<DataGridView>();
         public List<List<string>> FieldNames = new List<List<string>>();
-        public List<List<int>> BytePosis = new List<List<int>>();
-        public List<List<int>> BitPosis = new List<List<int>>();
+        public List<List<int>> BytePositions = new List<List<int>>();
+        public List<List<int>> BitPositions = new List<List<int>>();
     }
 }

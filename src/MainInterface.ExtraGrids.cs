@@ -56,12 +56,12 @@ namespace WindowsApplication1
                 Buffer.BlockCopy(Flash, bitfieldptr, FF, 0, FF.Length);
 
                 DataGridView ExtraGrid = FindGrid(Variables[i].ExtraSection);
-                string extrida = "Col" + VarToI(Variables[i].ExtraSection, Variables[i].ExtraName);
+                string ExtraColumnName = "Col" + VarToI(Variables[i].ExtraSection, Variables[i].ExtraName);
                 int j = 0;
 
                 //Additionally, all the column widths should be set to default.
                 SubGrid.Columns[0].Width = ExtraGrid.Columns[0].Width;
-                SubGrid.Columns[1].Width = ExtraGrid.Columns[extrida].Width;
+                SubGrid.Columns[1].Width = ExtraGrid.Columns[ExtraColumnName].Width;
                 SubGrid.Columns[2].Width = 50;
                 for (int k = 0; k < SubGrid.Columns.Count; k++)
                     SubGrid.Columns[k].SortMode = DataGridViewColumnSortMode.NotSortable;
@@ -84,9 +84,9 @@ namespace WindowsApplication1
                 #region
                 for (int k = 0; k < FF.Length * 8; k++)
                 {
-                    Console.WriteLine("DataGrid.size = " + ExtraGrid[extrida, k].Value.ToString() + " j=" + k.ToString());
+                    Console.WriteLine("DataGrid.size = " + ExtraGrid[ExtraColumnName, k].Value.ToString() + " j=" + k.ToString());
                     // Looking through all of the fields, to acquire only those that are relevant:
-                    if (ExtraGrid[extrida, k].Value.ToString() != "")
+                    if (ExtraGrid[ExtraColumnName, k].Value.ToString() != "")
                     {
                         if (Grid.Name == "Partitions" && ExtraGrid.Name == "Users" && ExtraGrid["Col" + VarToI("Users", "Typ"), k].Value.ToString() == "Serwis")
                         {
@@ -109,7 +109,7 @@ namespace WindowsApplication1
                                 {
                                     SubGrid.RowCount += 1;
                                     SubGrid[0, j].Value = ExtraGrid[0, k].Value.ToString();
-                                    SubGrid[1, j].Value = ExtraGrid[extrida, k].Value.ToString();
+                                    SubGrid[1, j].Value = ExtraGrid[ExtraColumnName, k].Value.ToString();
                                     if (((1 << (7-k % 8)) & FF[k/8]) != 0) // 1 << xxx przesuwa cyfre w lewo o xxx
                                         SubGrid[2, j].Value = true; // jakby nie bylo to zamienia 0x??? na True w komorce j
                                     else
@@ -121,7 +121,7 @@ namespace WindowsApplication1
                             {
                                 SubGrid.RowCount += 1;
                                 SubGrid[0, j].Value = ExtraGrid[0, k].Value.ToString();
-                                SubGrid[1, j].Value = ExtraGrid[extrida, k].Value.ToString();
+                                SubGrid[1, j].Value = ExtraGrid[ExtraColumnName, k].Value.ToString();
                                 if (((1 << (7 - k % 8)) & FF[k / 8]) != 0) // 1 << xxx przesuwa cyfre w lewo o xxx
                                     SubGrid[2, j].Value = true; // jakby nie bylo to zamienia 0x??? na True w komorce j
                                 else
@@ -134,7 +134,7 @@ namespace WindowsApplication1
                             // Taka sytuacja, to ta, kiedy to strefy przypisywane są jako uzbrajane lub np.rozbrajane
                             SubGrid.RowCount += 1;
                             SubGrid[0, j].Value = ExtraGrid[0, k].Value.ToString();
-                            SubGrid[1, j].Value = ExtraGrid[extrida, k].Value.ToString();
+                            SubGrid[1, j].Value = ExtraGrid[ExtraColumnName, k].Value.ToString();
 
                             if ((((1 << (FF.Length * 8 - 1 - k) % 8)) & FF[(FF.Length * 8 - 1 - k) / 8]) != 0)
                                 //1 << xxx przesuwa cyfre w lewo o xxx
@@ -758,16 +758,16 @@ namespace WindowsApplication1
                         break;
                     }
                 }
-                int brzydal = 0;
+                int IOsCount = 0;
                 Variable tukanyIOs = Variables[tukansIOs];
                 int basetp = Variables[tukany].SectionPtr + TukanID*Variables[tukany].SectionSize + Variables[tukansIOs].Offset + tukanyIOs.Size;
                 
                 for (i = 0; i < out_number; i++)
                 {
                     if (!(Flash[basetp + i*tukanyIOs.SectionSize] == 255))
-                        brzydal++;
+                        IOsCount++;
                 }
-                wywe = brzydal.ToString();
+                wywe = IOsCount.ToString();
                 Tukans["IOsColumn", TukanID].Value = wywe;
             }
         }

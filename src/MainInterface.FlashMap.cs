@@ -421,16 +421,16 @@ namespace WindowsApplication1
                         }
                         Int32 BitCnt = FieldNode["Bits"].ChildNodes.Count;
                         List<String> Fields = new List<String>();
-                        List<Int32> BytePosis = new List<Int32>();
-                        List<Int32> BitPosis = new List<Int32>();
+                        List<Int32> BytePositions = new List<Int32>();
+                        List<Int32> BitPositions = new List<Int32>();
                         for (int j = 0; j < BitCnt; j++)
                         {
                             XmlNode BitsNode = FieldNode["Bits"].ChildNodes[j];
                             if (BitsNode.LocalName == "Bit")
                             {
                                 Fields.Add(BitsNode["Text"].InnerText);
-                                BytePosis.Add(ToInt(BitsNode["BytePos"].InnerText));
-                                BitPosis.Add(ToInt(BitsNode["BitPos"].InnerText));
+                                BytePositions.Add(ToInt(BitsNode["BytePos"].InnerText));
+                                BitPositions.Add(ToInt(BitsNode["BitPos"].InnerText));
                             }
                             else
                             {
@@ -439,8 +439,8 @@ namespace WindowsApplication1
                                 for (int k = 0; k < ToInt(BitsNode["Count"].InnerText); k++)
                                 {
                                     Fields.Add(BitsNode["Text"].InnerText);
-                                    BytePosis.Add(BBytePos);
-                                    BitPosis.Add(BBitPos);
+                                    BytePositions.Add(BBytePos);
+                                    BitPositions.Add(BBitPos);
                                     BBytePos += Operation(BitsNode["Op"].InnerText, "Byte");
                                     BBitPos += Operation(BitsNode["Op"].InnerText, "Bit");
                                 }
@@ -454,8 +454,8 @@ namespace WindowsApplication1
                                 Fields[j] = (j + CmbIndex).ToString();
                         }
                         field.FieldNames.Add(Fields);
-                        field.BytePosis.Add(BytePosis);
-                        field.BitPosis.Add(BitPosis);
+                        field.BytePositions.Add(BytePositions);
+                        field.BitPositions.Add(BitPositions);
 
                     }
                 }

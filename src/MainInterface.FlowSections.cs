@@ -428,13 +428,13 @@ namespace WindowsApplication1
 				Section.Cells[i][0].Offset += Offset; //Offset update as calculated difference
 			}
 
-			int Schjum = 0, d;
+			int FunctionsNumber = 0, d;
 			for (int i = 0; i < Section.Cells.Count; i++) {
-				bool ckek = false; //all bytes 0x00
-				bool ckek2 = false; //all bytes 0xFF
+				bool AllBytes00 = false; //all bytes 0x00
+				bool AllBytesFF = false; //all bytes 0xFF
 				for (d = 0; d < Section.Cells[i][0].Size; d++) {
 					if (Flash[Section.Cells[i][0].Offset + d] == 0xFF) {
-						if (d == Section.Cells[i][0].Size - 1) ckek2 = true;
+						if (d == Section.Cells[i][0].Size - 1) AllBytesFF = true;
 						continue;
 					}
 					else {
@@ -443,21 +443,21 @@ namespace WindowsApplication1
 				}
 				for (d = 0; d < Section.Cells[i][0].Size; d++) {
 					if (Flash[Section.Cells[i][0].Offset + d] == 0x00) {
-						if (d == Section.Cells[i][0].Size - 1) ckek = true;
+						if (d == Section.Cells[i][0].Size - 1) AllBytes00 = true;
 						continue;
 					}
 					else {
 						break;
 					}
 				}
-				if (ckek == true || ckek2 == true) {
+				if (AllBytes00 == true || AllBytesFF == true) {
 					continue;
 				}
 				else {
-					Schjum += 1;
+					FunctionsNumber += 1;
 				}
 			}
-			return Schjum;
+			return FunctionsNumber;
 		}
 
 		private void AddFunctionArgs(FlowSection Section, XmlNode Node) {

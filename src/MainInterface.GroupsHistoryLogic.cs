@@ -360,7 +360,7 @@ namespace WindowsApplication1 {
             flowLayoutPanel1.Name = "LogicMode";
             flowLayoutPanel1.BackColor = SystemColors.AppWorkspace;
 
-            for (int i = 0; i < LogicModeField.BitPosis.Count; i++) {
+            for (int i = 0; i < LogicModeField.BitPositions.Count; i++) {
                 DataGridView Main;
                 Main = new DataGridView();
                 InitializeFieldGrid(Main, LogicModeField.Headers[i], LogicModeField.Columns[i], LogicModeField.FieldNames[i]);
@@ -390,7 +390,7 @@ namespace WindowsApplication1 {
             flowLayoutPanel2.Name = "LogicTime";
             flowLayoutPanel2.BackColor = SystemColors.AppWorkspace;
 
-            for (int i = 0; i < LogicTimeField.BitPosis.Count; i++) {
+            for (int i = 0; i < LogicTimeField.BitPositions.Count; i++) {
                 DataGridView Main;
                 Main = new DataGridView();
                 InitializeFieldGrid(Main, LogicTimeField.Headers[i], LogicTimeField.Columns[i], LogicTimeField.FieldNames[i]);
@@ -448,7 +448,7 @@ namespace WindowsApplication1 {
 
 
 
-            for (int i = 0; i < LogicTruthTableField.BitPosis.Count; i++) {
+            for (int i = 0; i < LogicTruthTableField.BitPositions.Count; i++) {
                 Main = new DataGridView();
                 InitializeFieldGrid(Main, LogicTruthTableField.Headers[i], LogicTruthTableField.Columns[i], LogicTruthTableField.FieldNames[i]);
                 Main.CellValueChanged += new DataGridViewCellEventHandler(this.LogicTruthTableValidated);
@@ -509,13 +509,13 @@ namespace WindowsApplication1 {
         }
         private void UpdateFlashFromField(Field Field, int Ind1, int Ind2, bool Value) {
             int flashptr = Field.Var.SectionPtr + unitlogic * Field.Var.SectionSize + Field.Var.Offset;
-            flashptr += Field.BytePosis[Ind1][Ind2];
+            flashptr += Field.BytePositions[Ind1][Ind2];
             if (Value)
-                Flash[flashptr] |= (byte)(1 << Field.BitPosis[Ind1][Ind2]);
+                Flash[flashptr] |= (byte)(1 << Field.BitPositions[Ind1][Ind2]);
             else
-                Flash[flashptr] &= (byte)~(1 << Field.BitPosis[Ind1][Ind2]);
+                Flash[flashptr] &= (byte)~(1 << Field.BitPositions[Ind1][Ind2]);
 
-            printhex(flashptr - Field.BytePosis[Ind1][Ind2], Field.Var.Size);
+            printhex(flashptr - Field.BytePositions[Ind1][Ind2], Field.Var.Size);
         }
         private void PopulateField(Field Field) {
             int flashptr = Field.Var.SectionPtr + unitlogic * Field.Var.SectionSize + Field.Var.Offset;
@@ -544,7 +544,7 @@ namespace WindowsApplication1 {
                     int column = j % Field.Grids[i].Columns.Count;
                     int row = j / Field.Grids[i].Columns.Count;
                     bool val;
-                    if ((Flash[flashptr + Field.BytePosis[i][j]] & (1 << Field.BitPosis[i][j])) != 0)
+                    if ((Flash[flashptr + Field.BytePositions[i][j]] & (1 << Field.BitPositions[i][j])) != 0)
                         val = true;
                     else
                         val = false;

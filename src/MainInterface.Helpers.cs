@@ -319,22 +319,22 @@ namespace WindowsApplication1
                     DataGridView Exp = FindGrid("Exp");
                     var EmbeddedExpColumn = Exp.Columns["Col" + VarToI("Exp", "Typ")] as DataGridViewComboBoxColumn;
                     int ColumnEmbeddedExpColumn = EmbeddedExpColumn.Index;
-                    int ExpernalExpCount = CB.Items.Count;
-                    for (int i = 0; i < ExpernalExpCount; i++)
+                    int ItemsCount = CB.Items.Count;
+                    for (int i = 0; i < ItemsCount; i++)
                     {
-                        var EligibleColumn = CB.Items[ExpernalExpCount - 1 - i];
+                        var EligibleItem = CB.Items[ItemsCount - 1 - i];
                         string Text;
                         if (Grid.CurrentCell.Value==null) Text=""; else Text = Grid.CurrentCell.Value.ToString();
-                        if (EligibleColumn.ToString() != Text)
+                        if (EligibleItem.ToString() != Text)
                         {
-                            if (i >= ExpernalExpCount - Exp.RowCount)
+                            if (i >= ItemsCount - Exp.RowCount)
                             {
-                                if (Exp[ColumnEmbeddedExpColumn, ExpernalExpCount - 1 - i].Value.ToString() != "CCTV")
-                                    CB.Items.RemoveAt(ExpernalExpCount - 1 - i);
+                                if (Exp[ColumnEmbeddedExpColumn, ItemsCount - 1 - i].Value.ToString() != "CCTV")
+                                    CB.Items.RemoveAt(ItemsCount - 1 - i);
                             }
                             else
                             {
-                                CB.Items.Remove(EligibleColumn);
+                                CB.Items.Remove(EligibleItem);
                             }
                         }
                     }
@@ -481,23 +481,23 @@ namespace WindowsApplication1
                             byte Exp_id = (byte)otp;
                             ExpNameText = ExpNameText + ", " + Type_cell.Value.ToString();
                             
-                            int TextBoxRow = (int)Exp["IOsColumn", i].ColumnIndex,TextBoxColumn = (int)Exp["IOsColumn", i].RowIndex;
-                            ExpEnter(Exp,new DataGridViewCellEventArgs(TextBoxRow,TextBoxColumn)); //for "input descrip"
+                            int IOsColumnIndex = (int)Exp["IOsColumn", i].ColumnIndex,IOsRowIndex = (int)Exp["IOsColumn", i].RowIndex;
+                            ExpEnter(Exp,new DataGridViewCellEventArgs(IOsColumnIndex,IOsRowIndex)); //for "input descrip"
                             for (int j = 0; j < ExpNames.RowCount; j++)
                             {//dodaj wejścia  wyjścia
                                 if (exptext == "Wyjścia przeciwsobne" || exptext == "Wyjścia sterowane" || exptext == "Wyjścia OC" || exptext == "Wyjścia przekaźnikowe")
                                 {
                                     if (ExpNames["Names", j].Value.ToString() == "") continue;
                                     byte Io_id = (byte)j;
-                                    string Bynd_text = ExpNameText + ", " + ExpNames["Names", j].Value.ToString();
+                                    string OutputText = ExpNameText + ", " + ExpNames["Names", j].Value.ToString();
                                     byte[] temp = new byte[4];
                                     temp[0] = StartPos;
                                     temp[1] = Exp_id;
                                     temp[2] = Io_id;
                                     temp[3] = 0;
-                                    int bynd_value = BitConverter.ToInt32(temp, 0);
-                                    ExpanderOutputs.Texts.Add(Bynd_text);
-                                    ExpanderOutputs.Values.Add(bynd_value);
+                                    int OutputValue = BitConverter.ToInt32(temp, 0);
+                                    ExpanderOutputs.Texts.Add(OutputText);
+                                    ExpanderOutputs.Values.Add(OutputValue);
                                 }
                                 else if (exptext == "CCTV")
                                 {

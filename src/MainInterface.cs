@@ -402,11 +402,11 @@ namespace WindowsApplication1
 			OffsetValueShow = false;
 			
 			if(Sender.CheckState == CheckState.Checked){
-				for(int j = 0; j < TempField.BitPosis[LogicIndex].Count; j ++)
+				for(int j = 0; j < TempField.BitPositions[LogicIndex].Count; j ++)
 				{
 					Grid[j % Grid.Columns.Count, j / Grid.Columns.Count].Value = CheckState.Checked;
 					
-					if(j == TempField.BitPosis[LogicIndex].Count - 1)	OffsetValueShow = TOffsetValueShow;
+					if(j == TempField.BitPositions[LogicIndex].Count - 1)	OffsetValueShow = TOffsetValueShow;
 					
 					UpdateFlashFromField(TempField, LogicIndex, j, true);
 				}
@@ -414,10 +414,10 @@ namespace WindowsApplication1
 			else{
 				Grid[0,0].Value = false;
 				
-				for(int j = 0; j < TempField.BitPosis[LogicIndex].Count; j ++)
+				for(int j = 0; j < TempField.BitPositions[LogicIndex].Count; j ++)
 				{
 					Grid[j % Grid.Columns.Count, j / Grid.Columns.Count].Value = CheckState.Unchecked;
-					if(j == TempField.BitPosis[LogicIndex].Count - 1)	OffsetValueShow = TOffsetValueShow;
+					if(j == TempField.BitPositions[LogicIndex].Count - 1)	OffsetValueShow = TOffsetValueShow;
 					
 					UpdateFlashFromField(TempField, LogicIndex, j, false);
 				}

@@ -52,9 +52,9 @@ namespace CallaviaEditor.Tests
 
                     Field Time = Ui.Field<Field>(Mi, "LogicTimeField");
                     Assert.Equal(Enumerable.Range(0, 24).Select(h => h.ToString()), Time.FieldNames[2]);
-                    Assert.Equal(Enumerable.Range(0, 24).Select(h => h % 8), Time.BitPosis[2]);
-                    Assert.Equal(Enumerable.Range(0, 24).Select(h => 2 + h / 8), Time.BytePosis[2]);
-                    Assert.Equal(Time.BitPosis[0].Count + 1, Time.Grids.Count);
+                    Assert.Equal(Enumerable.Range(0, 24).Select(h => h % 8), Time.BitPositions[2]);
+                    Assert.Equal(Enumerable.Range(0, 24).Select(h => 2 + h / 8), Time.BytePositions[2]);
+                    Assert.Equal(Time.BitPositions[0].Count + 1, Time.Grids.Count);
 
                     Assert.Equal(0, Ui.Call(Mi, "VarToI", "Users", "Brak"));
                 });
