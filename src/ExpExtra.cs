@@ -439,8 +439,6 @@ namespace WindowsApplication1
 
             for (int i = 0; i < Exp.RowCount; i++)
             {
-                string s = "";
-
                 int a = VarToI("IOs", "Nazwa 1");
                 int b = VarToI("Exp", "Typ");
 
@@ -470,9 +468,7 @@ namespace WindowsApplication1
                     if (Flash[p + j] != 0x00 && Flash[p + j] != 0xFF) m++;
                 }
 
-                s = m.ToString() + " / " + n.ToString();
-
-                Exp["IOsColumn", i].Value = s;
+                Exp["IOsColumn", i].Value = m.ToString() + " / " + n.ToString();
 
             }
         }

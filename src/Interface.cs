@@ -60,7 +60,6 @@ namespace WindowsApplication1
                                 var cStringOffset = nameRow * Variables[tukansNamePos].SectionSize + Variables[ioNamePos].SectionPtr + outNo * Variables[ioNamePos].SectionSize;
                                 int offset = 0;
                                 offset = nameRow * Variables[tukansNamePos].SectionSize + Variables[ioNamePos].SectionPtr + outNo * Variables[ioNamePos].SectionSize + Variables[ioNamePos].Size + 2;
-                                var F = Flash[arrOffset];
                                 var text = CStringRead(Flash, cStringOffset, Variables[ioNamePos].Size);
                                 if ((currentTukansType == "Termostat" || currentTukansType == "WPD") && Flash[offset]!=2) continue;
                                 if (Flash[arrOffset] == 255) continue;
@@ -123,7 +122,6 @@ namespace WindowsApplication1
                                         int offset = 0;
                                         offset = nameRow * Variables[tukansNamePos].SectionSize + Variables[ioNamePos].SectionPtr + outNo * Variables[ioNamePos].SectionSize + Variables[ioNamePos].Size + 2;
 
-                                        var F = Flash[arrOffset];
                                         var text = CStringRead(Flash, cStringOffset, Variables[ioNamePos].Size);
                                         if (Flash[arrOffset] == 255) continue;
 
@@ -178,7 +176,6 @@ namespace WindowsApplication1
                                         int offset = 0;
                                         offset = nameRow * Variables[tukansNamePos].SectionSize + Variables[ioNamePos].SectionPtr + outNo * Variables[ioNamePos].SectionSize + Variables[ioNamePos].Size + 2;
 
-                                        var F = Flash[arrOffset];
                                         actual_text = CStringRead(Flash, cStringOffset, Variables[ioNamePos].Size);
                                         if ((currentTukansType == "Termostat" || currentTukansType == "WPD") && Flash[offset] != 1) continue;
 
@@ -239,7 +236,6 @@ namespace WindowsApplication1
                                     int offset = 0;
                                     offset = nameRow * Variables[tukansNamePos].SectionSize + Variables[ioNamePos].SectionPtr + outNo * Variables[ioNamePos].SectionSize + Variables[ioNamePos].Size + 2;
 
-                                    var F = Flash[arrOffset];
                                     var text = CStringRead(Flash, cStringOffset, Variables[ioNamePos].Size);
                                     if ((currentTukansType == "Termostat" || currentTukansType == "WPD") && Flash[offset] != 1) continue;
 

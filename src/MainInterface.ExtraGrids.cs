@@ -744,7 +744,6 @@ namespace WindowsApplication1
             DataGridView Tukans = FindGrid("Tukans");
             for (int TukanID = 0; TukanID < Tukans.RowCount; TukanID++)
             {
-                string wywe = "";
                 int tukansIOs = VarToI("TukansIOs", "Nazwa 1");
                 int tukany = VarToI("Tukans", "Typ");
                 int ptr = Variables[tukany].SectionPtr + TukanID * Variables[tukany].SectionSize + Variables[tukany].Offset;
@@ -767,8 +766,7 @@ namespace WindowsApplication1
                     if (!(Flash[basetp + i*tukanyIOs.SectionSize] == 255))
                         IOsCount++;
                 }
-                wywe = IOsCount.ToString();
-                Tukans["IOsColumn", TukanID].Value = wywe;
+                Tukans["IOsColumn", TukanID].Value = IOsCount.ToString();
             }
         }
         #endregion

@@ -169,7 +169,6 @@ namespace WindowsApplication1 {
         private void PopulateGroupsWeWy() {
             DataGridView G = FindGrid("Groups");
             for (int i = 0; i < G.RowCount; i++) {
-                string u = "";
                 int ind1 = VarToI("Groups", "Nazwa");
                 int ind2 = VarToI("GroupsExtra", "Wyjścia");
                 int flashptr = Variables[ind1].SectionPtr + i * Variables[ind1].SectionSize;
@@ -183,8 +182,7 @@ namespace WindowsApplication1 {
                     if (Flash[fptr] == 0 && Flash[fptr + 1] == 0 && Flash[fptr + 2] == 0)
                         ile--;
                 }
-                u = ile + " / " + max;
-                G["OutsColumn", i].Value = u;
+                G["OutsColumn", i].Value = ile + " / " + max;
             }
         }		
         private void InitializeHistory(XmlNode Node) {
@@ -337,7 +335,6 @@ namespace WindowsApplication1 {
         }
         private void HistoryTree_BeforeSelect(object sender, TreeViewCancelEventArgs e) {
             if (e.Node.Level != 0) {
-                string text = History.Days[e.Node.Index].ToString();
                 HistoryTextBox.SelectionLength = 0;
                 HistoryTextBox.SelectionStart = HistoryTextBox.Text.Length;
                 HistoryTextBox.ScrollToCaret();

@@ -83,7 +83,6 @@ namespace WindowsApplication1
         }
         string CStringRead(byte[] source, int offset, int size)
         {//Tablica bajtów na tekst
-            UTF8Encoding utf8 = new UTF8Encoding();
             string text = "";
 
             for (int i = 0; i < size; i++)

@@ -520,7 +520,6 @@ namespace WindowsApplication1
             if (Variables[index].Section == "Tukans")
             {
                 int adresfizycznypos = VarToI("Tukans", "Adres fizyczny");
-                int adressieciowypos = VarToI("Tukans", "Adres sieci");
                 int adressystemowypos = VarToI("Tukans", "Adres systemowy");
 
                 offset = Variables[index].SectionPtr + e.RowIndex * Variables[index].SectionSize + Variables[adressystemowypos].Offset;

@@ -433,8 +433,7 @@ namespace WindowsApplication1
 
 			Packet.Crc = Crc32.Compute(CrcBuffer);
 
-			byte[] abuffer = Raw.Serialize(Packet);
-			Port.Send(abuffer);
+			Port.Send(Raw.Serialize(Packet));
 		}
 
 		void BytesReceived()
@@ -470,9 +469,8 @@ namespace WindowsApplication1
 					break;
 				case Mode.Download:
 					Packet = (_Packet)Raw.Deserialize(Port.SoftwareBuffer, typeof(_Packet));
-					UInt32 x = Crc32.Compute(Port.SoftwareBuffer, 1028);
 
-					if (Packet.Nr == PacketNumber && Packet.Crc == x) {
+					if (Packet.Nr == PacketNumber && Packet.Crc == Crc32.Compute(Port.SoftwareBuffer, 1028)) {
 						Dialog.ProgressRealized(Environment.TickCount);
 						Buffer.BlockCopy(Packet.Data, 0, FlashBuffer, PacketNumber * 1024, 1024);
 						TimesRetransmitted = 0;
@@ -553,8 +551,7 @@ namespace WindowsApplication1
 					break;
 				case Mode.Version:
 					Packet = (_Packet)Raw.Deserialize(Port.SoftwareBuffer, typeof(_Packet));
-					UInt32 q = Crc32.Compute(Port.SoftwareBuffer, 1028);
-					if (Packet.Crc == q) {
+					if (Packet.Crc == Crc32.Compute(Port.SoftwareBuffer, 1028)) {
 						Buffer.BlockCopy(Packet.Data, 0, CallaviaVersionBuffer, PacketNumber * 1024, 1024);
 						TimesRetransmitted = 0;
 						Port.Send((byte)0x44);
