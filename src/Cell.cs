@@ -109,7 +109,7 @@ namespace WindowsApplication1
                 Box.Font = new Font("Lucida Console", 8.25F, FontStyle.Regular, GraphicsUnit.Point, (byte)238);
 
                 Pan.Controls.Add(Box);                         //dodawanie kolejnych boxów liczbowych do panelu
-                Pan.Width = (int)Math.Max(10 + 7 * (Size - 1), 10 + 6 * Lab.Text.Length);      //definicja dlugosci boxa/panelu
+                Pan.Width = Math.Max(10 + 7 * (Size - 1), 10 + 6 * Lab.Text.Length);      //definicja dlugosci boxa/panelu
 				
                 if (this.Type == "uint")
                 {
@@ -122,16 +122,16 @@ namespace WindowsApplication1
 
                     if (Section.Name == "Schedule" && name == "Date")    //bloczek ustawiający box na długośc daty w opcji harmonogramu (harmonogram)
                     {
-                        Pan.Width = (int)Math.Max(94, 15 + 6 * Lab.Text.Length);    //Pan.Width = 108
+                        Pan.Width = Math.Max(94, 15 + 6 * Lab.Text.Length);    //Pan.Width = 108
                         Box.ReadOnly = true;
                     }
                     else if (Section.Name == "Schedule" && name == "Time")  //bloczek ustawiający box na długośc czasu w Harmonogramie (harmonogram)
                     {
-                        Pan.Width = (int)Math.Max(80, 15 + 6 * Lab.Text.Length);
+                        Pan.Width = Math.Max(80, 15 + 6 * Lab.Text.Length);
                         Box.ReadOnly = true;
                     }
                     else
-                        Pan.Width = (int)Math.Max(10 + 7 * (Size * 3), 15 + 6 * Lab.Text.Length);
+                        Pan.Width = Math.Max(10 + 7 * (Size * 3), 15 + 6 * Lab.Text.Length);
                 }
 
                 Box.Enter += new EventHandler(Validating);     //przypisanie funkcji Validating() do enterowania nowej wartości
@@ -256,11 +256,11 @@ namespace WindowsApplication1
         {
             Variable ExpansVar = Variables[VarToI("Exp", "Typ")];
             for (int i = 0; i < ExpansVar.Values.Count; i++)
-            if (ExpanderTypeValue == (uint)ExpansVar.Values[i])
+            if (ExpanderTypeValue == ExpansVar.Values[i])
             {
                 int TypeIndex = 0;
                 for (TypeIndex = 0; TypeIndex < Variables[VarToI("Exp", "Typ")].Values.Count; TypeIndex++)
-                if (ExpanderTypeValue == (uint)Variables[VarToI("Exp", "Typ")].Values[TypeIndex]) break;
+                if (ExpanderTypeValue == Variables[VarToI("Exp", "Typ")].Values[TypeIndex]) break;
                 List<string> StatesTexts;
                 List<int> StatesValues;
                 if (Cell.Name == "StateLogCondition")
@@ -288,7 +288,7 @@ namespace WindowsApplication1
                 {
                     int TypeIndex = 0;
                     for (TypeIndex = 0; TypeIndex < Variables[VarToI("Tukans", "Typ")].Values.Count; TypeIndex++)
-                    if (TukansIOsType == (uint)Variables[VarToI("Tukans", "Typ")].Values[TypeIndex]) break;
+                    if (TukansIOsType == Variables[VarToI("Tukans", "Typ")].Values[TypeIndex]) break;
                     List<string> StatesTexts;
                     List<int> StatesValues;
                     if (Cell.Name == "StateLogCondition")
@@ -315,7 +315,7 @@ namespace WindowsApplication1
             Variable TukansVar = Variables[VarToI("Tukans", "Typ")];
             for (int i = 0; i < ExpansVar.Values.Count; i++)
             {
-                if (ExpanderTypeValue == (uint)ExpansVar.Values[i])
+                if (ExpanderTypeValue == ExpansVar.Values[i])
                 {
                     List<string> CheckModeTexts = ExpanderOutputs.GroupCheckModeTexts[i];
                     List<int> CheckModeValues = ExpanderOutputs.GroupCheckModeValues[i];
@@ -330,7 +330,7 @@ namespace WindowsApplication1
                     println("Błąd funkcji FillComboWithCheckModes, nie znaleziono typu ekspandera");
                     for (int j = 0; j < TukansVar.Values.Count; j++)
                     {
-                        if (ExpanderTypeValue == (uint)TukansVar.Values[j])
+                        if (ExpanderTypeValue == TukansVar.Values[j])
                         {
                             List<string> CheckModeTexts = TukansOutputs.GroupCheckModeTexts[j];
                             List<int> CheckModeValues = TukansOutputs.GroupCheckModeValues[j];
@@ -353,7 +353,7 @@ namespace WindowsApplication1
             Variable TukansVar = Variables[VarToI("Tukans", "Typ")];
             for (int i = 0; i < ExpansVar.Values.Count; i++)
             {
-                if (ExpanderTypeValue == (uint)ExpansVar.Values[i])
+                if (ExpanderTypeValue == ExpansVar.Values[i])
                 {
                     List<string> SetModeTexts = ExpanderOutputs.GroupSetModeTexts[i];
                     List<int> SetModeValues = ExpanderOutputs.GroupSetModeValues[i];
@@ -368,7 +368,7 @@ namespace WindowsApplication1
                     println("Błąd funkcji FillComboSetStates, nie znaleziono typu ekspandera");
                     for (int j = 0; j < TukansVar.Values.Count; j++)
                     {
-                        if (ExpanderTypeValue == (uint)TukansVar.Values[j])
+                        if (ExpanderTypeValue == TukansVar.Values[j])
                         {
                             List<string> SetModeTexts = TukansOutputs.GroupSetModeTexts[j];
                             List<int> SetModeValues = TukansOutputs.GroupSetModeValues[j];
@@ -456,10 +456,10 @@ namespace WindowsApplication1
                     else
                     {
                         if (Size == 1)
-                            v = (uint)Flash[Offset];
+                            v = Flash[Offset];
                         else if (Size == 2)
                         {
-                            v = (uint)BitConverter.ToUInt16(Flash, Offset);
+                            v = BitConverter.ToUInt16(Flash, Offset);
                         }
                         else if (Size == 3)
                         {
@@ -494,9 +494,9 @@ namespace WindowsApplication1
                     {
                         v = 0;
                         if (Size == 1)
-                            v = (uint)Flash[Offset];
+                            v = Flash[Offset];
                         else if (Size == 2)
-                            v = (uint)BitConverter.ToUInt16(Flash, Offset);
+                            v = BitConverter.ToUInt16(Flash, Offset);
                         else if (Size == 3)
                         {
                             v = BitConverter.ToUInt32(Flash, Offset);
@@ -842,7 +842,7 @@ namespace WindowsApplication1
                             temperature = -100;
                         else if (temperature > 100)
                             temperature = 100;
-                        Box.Text = ((float)temperature / 10.0f).ToString();
+                        Box.Text = (temperature / 10.0f).ToString();
                         Flash[Offset] = (byte)temperature;
                     }
                     else if ((Section.Name.Contains("TIOThermometers") || Section.Name.Contains("TIOWPDs")) && (Name == "Min threshold [C]" || Name == "Max threshold [C]"))
@@ -903,19 +903,19 @@ namespace WindowsApplication1
                                 }
                             case 2:
                                 {
-                                    byte[] buf = BitConverter.GetBytes((UInt16)(ushort.Parse(Box.Text)));
+                                    byte[] buf = BitConverter.GetBytes(ushort.Parse(Box.Text));
                                     System.Buffer.BlockCopy(buf, 0, Flash, Offset, buf.Length);
                                     break;
                                 }
                             case 3:
                                 {
-                                    byte[] buf = BitConverter.GetBytes((UInt32)(uint.Parse(Box.Text)));
+                                    byte[] buf = BitConverter.GetBytes(uint.Parse(Box.Text));
                                     System.Buffer.BlockCopy(buf, 0, Flash, Offset, Size);
                                     break;
                                 }
                             case 4:
                                 {
-                                    byte[] buf = BitConverter.GetBytes((UInt32)(uint.Parse(Box.Text)));
+                                    byte[] buf = BitConverter.GetBytes(uint.Parse(Box.Text));
                                     System.Buffer.BlockCopy(buf, 0, Flash, Offset, buf.Length);
                                     break;
                                 }

@@ -220,10 +220,10 @@ namespace WindowsApplication1
                     this.ExpGSM.Active.CheckState = CheckState.Checked;
                 else
                     this.ExpGSM.Active.CheckState = CheckState.Unchecked;
-                this.ExpGSM.PIN.Text = CStringRead(Flash, this.ExpGSM.PINOffset, (int)this.ExpGSM.PINSize - 1);
-                this.ExpGSM.APN.Text = CStringRead(Flash, this.ExpGSM.APNOffset, (int)this.ExpGSM.APNSize - 1);
-                this.ExpGSM.User.Text = CStringRead(Flash, this.ExpGSM.UserOffset, (int)this.ExpGSM.UserSize - 1);
-                this.ExpGSM.Pass.Text = CStringRead(Flash, this.ExpGSM.PassOffset, (int)this.ExpGSM.PassSize - 1);
+                this.ExpGSM.PIN.Text = CStringRead(Flash, this.ExpGSM.PINOffset, this.ExpGSM.PINSize - 1);
+                this.ExpGSM.APN.Text = CStringRead(Flash, this.ExpGSM.APNOffset, this.ExpGSM.APNSize - 1);
+                this.ExpGSM.User.Text = CStringRead(Flash, this.ExpGSM.UserOffset, this.ExpGSM.UserSize - 1);
+                this.ExpGSM.Pass.Text = CStringRead(Flash, this.ExpGSM.PassOffset, this.ExpGSM.PassSize - 1);
             }
             else if (s == "Karta sieci LAN")
             {
@@ -249,8 +249,8 @@ namespace WindowsApplication1
 
             else if(s == "Karta magistrali TUKAN")
             {
-                this.ExpTUKAN.NetAddr.Text = BytesToIPString(ByteRead(Flash, (int)(this.ExpTUKAN.NetAddrOffset + this.ExpTUKAN.TUKANOffset + this.ExpTUKAN.TUKANSize * unitexp), (int)this.ExpTUKAN.NetAddrSize));
-                this.ExpTUKAN.MalfTime.Text = BytesToIPString(ByteRead(Flash, (int)(this.ExpTUKAN.MalfTimeOffset + this.ExpTUKAN.TUKANOffset + this.ExpTUKAN.TUKANSize * unitexp), (int)this.ExpTUKAN.MalfTimeSize));
+                this.ExpTUKAN.NetAddr.Text = BytesToIPString(ByteRead(Flash, this.ExpTUKAN.NetAddrOffset + this.ExpTUKAN.TUKANOffset + this.ExpTUKAN.TUKANSize * unitexp, this.ExpTUKAN.NetAddrSize));
+                this.ExpTUKAN.MalfTime.Text = BytesToIPString(ByteRead(Flash, this.ExpTUKAN.MalfTimeOffset + this.ExpTUKAN.TUKANOffset + this.ExpTUKAN.TUKANSize * unitexp, this.ExpTUKAN.MalfTimeSize));
             }
 
             else

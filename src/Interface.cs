@@ -39,7 +39,7 @@ namespace WindowsApplication1
                     {
                         if (Variables[tukansIndexPos].Texts[i] == type)
                         {
-                            outsCount = (int)Variables[tukansIndexPos].Outs[i];
+                            outsCount = Variables[tukansIndexPos].Outs[i];
                             tukansIndex = (int)Variables[tukansIndexPos].Values[i];
                             break;
                         }
@@ -100,7 +100,7 @@ namespace WindowsApplication1
                             {
                                 if (Variables[tukansIndexPos].Texts[i] == type)
                                 {
-                                    outsCount = (int)Variables[tukansIndexPos].Outs[i];
+                                    outsCount = Variables[tukansIndexPos].Outs[i];
                                     tukansIndex = (int)Variables[tukansIndexPos].Values[i];
                                     break;
                                 }
@@ -154,7 +154,7 @@ namespace WindowsApplication1
                             {
                                 if (Variables[tukansIndexPos].Texts[i].Equals(type))
                                 {
-                                    outsCount = (int)Variables[tukansIndexPos].Outs[i];
+                                    outsCount = Variables[tukansIndexPos].Outs[i];
                                     tukansIndex = (int)Variables[tukansIndexPos].Values[i];
                                     break;
                                 }
@@ -214,7 +214,7 @@ namespace WindowsApplication1
                         {
                             if (Variables[tukansIndexPos].Texts[i].Equals(TukansIOsType[ioTypes]))
                             {
-                                outsCount = (int)Variables[tukansIndexPos].Outs[i];
+                                outsCount = Variables[tukansIndexPos].Outs[i];
                                 tukansIndex = (int)Variables[tukansIndexPos].Values[i];
                                 break;
                             }

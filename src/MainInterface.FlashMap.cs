@@ -342,17 +342,17 @@ namespace WindowsApplication1
         {
             // out1
             Byte mb = Flash[ExpOutputs.out1_offset];
-            if (((byte)mb & (1 << ExpOutputs.out1_op1)) != 0) ExpOutputs.chb1_out1.Checked = true; else ExpOutputs.chb1_out1.Checked = false;
-            if (((byte)mb & (1 << ExpOutputs.out1_op2)) != 0) ExpOutputs.chb2_out1.Checked = true; else ExpOutputs.chb2_out1.Checked = false;
-            if (((byte)mb & (1 << ExpOutputs.out1_op3)) != 0) ExpOutputs.chb3_out1.Checked = true; else ExpOutputs.chb3_out1.Checked = false;
-            if (((byte)mb & (1 << ExpOutputs.out1_op4)) != 0) ExpOutputs.chb4_out1.Checked = true; else ExpOutputs.chb4_out1.Checked = false;
+            if ((mb & (1 << ExpOutputs.out1_op1)) != 0) ExpOutputs.chb1_out1.Checked = true; else ExpOutputs.chb1_out1.Checked = false;
+            if ((mb & (1 << ExpOutputs.out1_op2)) != 0) ExpOutputs.chb2_out1.Checked = true; else ExpOutputs.chb2_out1.Checked = false;
+            if ((mb & (1 << ExpOutputs.out1_op3)) != 0) ExpOutputs.chb3_out1.Checked = true; else ExpOutputs.chb3_out1.Checked = false;
+            if ((mb & (1 << ExpOutputs.out1_op4)) != 0) ExpOutputs.chb4_out1.Checked = true; else ExpOutputs.chb4_out1.Checked = false;
 
             // out2
             Byte mc = Flash[ExpOutputs.out2_offset];
-            if (((byte)mc & (1 << ExpOutputs.out2_op1)) != 0) ExpOutputs.chb1_out2.Checked = true; else ExpOutputs.chb1_out2.Checked = false;
-            if (((byte)mc & (1 << ExpOutputs.out2_op2)) != 0) ExpOutputs.chb2_out2.Checked = true; else ExpOutputs.chb2_out2.Checked = false;
-            if (((byte)mc & (1 << ExpOutputs.out2_op3)) != 0) ExpOutputs.chb3_out2.Checked = true; else ExpOutputs.chb3_out2.Checked = false;
-            if (((byte)mc & (1 << ExpOutputs.out2_op4)) != 0) ExpOutputs.chb4_out2.Checked = true; else ExpOutputs.chb4_out2.Checked = false;
+            if ((mc & (1 << ExpOutputs.out2_op1)) != 0) ExpOutputs.chb1_out2.Checked = true; else ExpOutputs.chb1_out2.Checked = false;
+            if ((mc & (1 << ExpOutputs.out2_op2)) != 0) ExpOutputs.chb2_out2.Checked = true; else ExpOutputs.chb2_out2.Checked = false;
+            if ((mc & (1 << ExpOutputs.out2_op3)) != 0) ExpOutputs.chb3_out2.Checked = true; else ExpOutputs.chb3_out2.Checked = false;
+            if ((mc & (1 << ExpOutputs.out2_op4)) != 0) ExpOutputs.chb4_out2.Checked = true; else ExpOutputs.chb4_out2.Checked = false;
         }
         void InitializeVariables()
         {

@@ -642,8 +642,8 @@ namespace WindowsApplication1
 			int MaxLen = 0;
 
 			DataGridView Partitions = FindGrid("Partitions");
-			Cell.Combo.Items.Add((string)"-"); //first element sets no bit
-			Cell.Texts.Add((string)"-");
+			Cell.Combo.Items.Add("-"); //first element sets no bit
+			Cell.Texts.Add("-");
 			Cell.Values.Add(0);
 			for (int i = 0; i < Partitions.RowCount; i++) {
 				DataGridViewTextBoxCell c = ((DataGridViewTextBoxCell)Partitions["Col" + VarToI("Partitions", "Nazwa"), i]);

@@ -480,7 +480,7 @@ namespace WindowsApplication1
                             byte Exp_id = (byte)otp;
                             ExpNameText = ExpNameText + ", " + Type_cell.Value.ToString();
                             
-                            int IOsColumnIndex = (int)Exp["IOsColumn", i].ColumnIndex,IOsRowIndex = (int)Exp["IOsColumn", i].RowIndex;
+                            int IOsColumnIndex = Exp["IOsColumn", i].ColumnIndex,IOsRowIndex = Exp["IOsColumn", i].RowIndex;
                             ExpEnter(Exp,new DataGridViewCellEventArgs(IOsColumnIndex,IOsRowIndex)); //for "input descrip"
                             for (int j = 0; j < ExpNames.RowCount; j++)
                             {//dodaj wejścia  wyjścia
@@ -570,7 +570,7 @@ namespace WindowsApplication1
                                         int SectionEnd = SectionStart + j * Section.Size;
                                         if (Flash[SectionEnd + Section.InitialPtr] == 255) continue;
                                         byte TukanIoId = (byte)j;
-                                        string TukanName = TukanNameText + ", " + CStringRead(Flash, (int)(SectionEnd + Section.InitialPtr + Section.Vars[0][0].Offset),
+                                        string TukanName = TukanNameText + ", " + CStringRead(Flash, SectionEnd + Section.InitialPtr + Section.Vars[0][0].Offset,
                                             Section.Vars[0][0].Size);
                                         byte Tukan_SubDevice=0;
                                         byte[] temp = new byte[4];

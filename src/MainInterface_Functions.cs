@@ -237,7 +237,7 @@ namespace WindowsApplication1
                             {
                                 try
                                 {
-                                    value = (uint)uint.Parse(NewValue.ToString());
+                                    value = uint.Parse(NewValue.ToString());
                                     if (value < Variables[index].Min) NewValue = Variables[index].Min;
                                     if (value > Variables[index].Max) NewValue = Variables[index].Max;
                                 }
@@ -467,7 +467,7 @@ namespace WindowsApplication1
                                 { // Pole wyczyszczone - wstawiany pusty znak
                                     if (NewValue.ToString() != null && NewValue.ToString() != "")
                                     {
-                                        byte valu = (byte)byte.Parse(NewValue.ToString());
+                                        byte valu = byte.Parse(NewValue.ToString());
                                         Flash[offset] = valu;
                                     }
                                 }
@@ -476,7 +476,7 @@ namespace WindowsApplication1
                             {
                                 if (NewValue.ToString() != null && NewValue.ToString() != "")
                                 {
-                                    byte valu = (byte)byte.Parse(NewValue.ToString());
+                                    byte valu = byte.Parse(NewValue.ToString());
                                     Flash[offset] = valu;
                                 }
                             }
