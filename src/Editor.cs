@@ -108,7 +108,7 @@ namespace WindowsApplication1
 
 		ProtocolCallavia Protocol = new ProtocolCallavia();
 
-		byte[] Flash = new byte[524288];
+		byte[] Flash = new byte[(int)Consts.FlashSize];
 
 		bool FlashValid = false;
 		public string ApplicationVersion = "Wersja aplikacji 1.01";
@@ -193,7 +193,7 @@ namespace WindowsApplication1
 
 			int i = 0;
 
-			for (i = 0; i < 524288; i ++)
+			for (i = 0; i < (int)Consts.FlashSize; i ++)
 				Flash[i] = 255;
 
 			// INVALID UPLOAD!
@@ -590,7 +590,7 @@ namespace WindowsApplication1
 
 				print("PC: Flash pobrany w całości, można go zapisać lub modyfikować i wysłać. \r\n");
 
-				CallaviaVersion = CStringRead(Protocol.CallaviaVersionBuffer, 0, 1024);
+				CallaviaVersion = CStringRead(Protocol.CallaviaVersionBuffer, 0, (int)Consts.PacketDataSize);
 
 				println("Pobrałeś ustawienia z centrali o wersji:");
 				println(CallaviaVersion);
@@ -621,7 +621,7 @@ namespace WindowsApplication1
 
 			FileStream FileHandle = new FileStream(openFileDialog1.FileName, FileMode.Open);
 
-			if (FileHandle.Length < 524288)
+			if (FileHandle.Length < (int)Consts.FlashSize)
 			{
 
 				println("Plik ma nieprawidłowy rozmiar");

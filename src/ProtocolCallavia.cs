@@ -296,7 +296,7 @@ namespace WindowsApplication1
 		TrDialog Dialog;
 		_Packet Packet = new _Packet();
 
-		public byte[] FlashBuffer = new byte[512 * 1024];
+		public byte[] FlashBuffer = new byte[(int)Consts.FlashSize];
 		public Mode TransmissionMode = Mode.Ignore;
 
 		int PacketNumber = 0;
@@ -304,7 +304,7 @@ namespace WindowsApplication1
 		int TimesRetransmitted = 0;
 		public bool FormClosing = false;
 
-		public byte[] CallaviaVersionBuffer = new byte[1024];
+		public byte[] CallaviaVersionBuffer = new byte[(int)Consts.PacketDataSize];
 
 
 		public TextDelegate print;
@@ -343,10 +343,10 @@ namespace WindowsApplication1
 		{
 			Port.Expect(1);
 			TransmissionMode = Mode.Test;
-			TimeoutTimer.Interval = 500;
+			TimeoutTimer.Interval = (int)Consts.TestTimeout;
 			TimeoutTimer.Start();
 			SendTime = Environment.TickCount;
-			Port.Send((byte)0x41);
+			Port.Send((byte)Commands.Test);
 		}
 
 		public void DownloadFlash()
@@ -354,15 +354,15 @@ namespace WindowsApplication1
 			TimesRetransmitted = 0;
 			PacketNumber = 0;
 			TransmissionMode = Mode.Version;
-			Port.Expect(1032);
+			Port.Expect((int)Consts.PacketSize);
 			TimeoutTimer.Interval = 1000;
 			SendTime = Environment.TickCount;
 
-			Dialog = new TrDialog(TrMode.Download, 512, 1000);
+			Dialog = new TrDialog(TrMode.Download, (int)Consts.PacketNumberMax, 1000);
 			System.Threading.Thread d = new System.Threading.Thread(ShowDialogDialog);
 			d.Start();
 			TimeoutTimer.Start();
-			Port.Send((byte)0x52);
+			Port.Send((byte)Commands.Version);
 		}
 
 		public void UploadFlash()
@@ -372,10 +372,10 @@ namespace WindowsApplication1
 			TransmissionMode = Mode.Command;
 			PacketNumber = 0;
 
-			Dialog = new TrDialog(TrMode.Upload, 512, 1000);
+			Dialog = new TrDialog(TrMode.Upload, (int)Consts.PacketNumberMax, 1000);
 			System.Threading.Thread d = new System.Threading.Thread(ShowDialogDialog);
 			d.Start();
-			byte[] buf = new byte[9] { 0x43, 0x00, 0x00, 0x00, 0x81, 0x00, 0x00, 0x08, 0x00 };
+			byte[] buf = new byte[9] { (byte)Commands.Upload, 0x00, 0x00, 0x00, 0x81, 0x00, 0x00, 0x08, 0x00 };
 			Port.Send(buf);
 			TimeoutTimer.Interval = 1000;
 			TimeoutTimer.Start();
@@ -390,9 +390,9 @@ namespace WindowsApplication1
 			TimeoutTimer.Start();
 			SendTime = Environment.TickCount;
 			if (sync)
-				Port.Send((byte)0x53);
+				Port.Send((byte)Commands.ExitPCSync);
 			else
-				Port.Send((byte)0x50);
+				Port.Send((byte)Commands.ExitPCMode);
 		}
 
 		public void ExpScanMode(bool PCMode)
@@ -403,9 +403,9 @@ namespace WindowsApplication1
 			TimeoutTimer.Start();
 			SendTime = Environment.TickCount;
 			if (PCMode)
-				Port.Send((byte)0x55);
+				Port.Send((byte)Commands.ExpScanPCMode);
 			else
-				Port.Send((byte)0x54);
+				Port.Send((byte)Commands.ExpScan);
 		}
 
 		//====================================================================
@@ -425,7 +425,7 @@ namespace WindowsApplication1
 		void UploadPacket()
 		{
 			Packet.Nr = (uint)PacketNumber;
-			System.Buffer.BlockCopy(FlashBuffer, PacketNumber * 1024, Packet.Data, 0, 1024);
+			System.Buffer.BlockCopy(FlashBuffer, PacketNumber * (int)Consts.PacketDataSize, Packet.Data, 0, (int)Consts.PacketDataSize);
 
 			byte[] CrcBuffer = new byte[4 + Packet.Data.Length];
 			System.Buffer.BlockCopy(BitConverter.GetBytes(Packet.Nr), 0, CrcBuffer, 0, 4);
@@ -443,7 +443,7 @@ namespace WindowsApplication1
 			switch (TransmissionMode) {
 
 				case Mode.Test:
-					if (Port.SoftwareBuffer[0] == 0x46) {
+					if (Port.SoftwareBuffer[0] == (byte)Commands.TestAnswer) {
 						println("Łączność z centralą funkcjonuje prawidłowo");
 						EnablePCModeOff();
 					}
@@ -456,7 +456,7 @@ namespace WindowsApplication1
 
 
 				case Mode.Command:
-					if (Port.SoftwareBuffer[0] == 0x47) {
+					if (Port.SoftwareBuffer[0] == (byte)Commands.FromAckCommand) {
 						this.TransmissionMode = Mode.Upload;
 						TimeoutTimer.Start();
 						SendTime = Environment.TickCount;
@@ -472,10 +472,10 @@ namespace WindowsApplication1
 
 					if (Packet.Nr == PacketNumber && Packet.Crc == Crc32.Compute(Port.SoftwareBuffer, 1028)) {
 						Dialog.ProgressRealized(Environment.TickCount);
-						Buffer.BlockCopy(Packet.Data, 0, FlashBuffer, PacketNumber * 1024, 1024);
+						Buffer.BlockCopy(Packet.Data, 0, FlashBuffer, PacketNumber * (int)Consts.PacketDataSize, (int)Consts.PacketDataSize);
 						TimesRetransmitted = 0;
-						Port.Send((byte)0x44);
-						if (++PacketNumber < 512) {
+						Port.Send((byte)Commands.ToAckSuccess);
+						if (++PacketNumber < (int)Consts.PacketNumberMax) {
 							TimeoutTimer.Start();
 							SendTime = Environment.TickCount;
 						}
@@ -486,10 +486,10 @@ namespace WindowsApplication1
 						}
 					}
 					else {
-						if (TimesRetransmitted++ < 4) {
+						if (TimesRetransmitted++ < (int)Consts.TimesRetransmittedMax) {
 							TimeoutTimer.Start();
 							SendTime = Environment.TickCount;
-							Port.Send((byte)0x45);
+							Port.Send((byte)Commands.ToAckRepeat);
 
 						}
 						else {
@@ -501,8 +501,8 @@ namespace WindowsApplication1
 					break;
 				case Mode.Upload:
 					switch (Port.SoftwareBuffer[0]) {
-						case 0x48:
-							if (++PacketNumber < 512) {
+						case (byte)Commands.FromAckSuccess:
+							if (++PacketNumber < (int)Consts.PacketNumberMax) {
 								Dialog.ProgressRealized(Environment.TickCount);
 								TimesRetransmitted = 0;
 								TimeoutTimer.Start();
@@ -515,7 +515,7 @@ namespace WindowsApplication1
 								Dialog.TransmissionCompleted();
 							}
 							break;
-						case 0x49:
+						case (byte)Commands.FromAckRepeat:
 							if (TimesRetransmitted++ < 3) {
 								TimeoutTimer.Start();
 								SendTime = Environment.TickCount;
@@ -533,7 +533,7 @@ namespace WindowsApplication1
 					}
 					break;
 				case Mode.Exit:
-					if (Port.SoftwareBuffer[0] == 0x51) {
+					if (Port.SoftwareBuffer[0] == (byte)Commands.ExitPCAck) {
 						println("Tryb połączenia z komputerem został pomyślnie wyłączony na centrali.");
 						DisablePCModeOff();
 						EndOfTransmission();
@@ -552,25 +552,25 @@ namespace WindowsApplication1
 				case Mode.Version:
 					Packet = (_Packet)Raw.Deserialize(Port.SoftwareBuffer, typeof(_Packet));
 					if (Packet.Crc == Crc32.Compute(Port.SoftwareBuffer, 1028)) {
-						Buffer.BlockCopy(Packet.Data, 0, CallaviaVersionBuffer, PacketNumber * 1024, 1024);
+						Buffer.BlockCopy(Packet.Data, 0, CallaviaVersionBuffer, PacketNumber * (int)Consts.PacketDataSize, (int)Consts.PacketDataSize);
 						TimesRetransmitted = 0;
-						Port.Send((byte)0x44);
+						Port.Send((byte)Commands.ToAckSuccess);
 						EndOfTransmission();
 						TimesRetransmitted = 0;
 						PacketNumber = 0;
 						TransmissionMode = Mode.Download;
-						Port.Expect(1024 + 8);
+						Port.Expect((int)Consts.PacketSize);
 						TimeoutTimer.Interval = 1000;
 						TimeoutTimer.Start();
 						SendTime = Environment.TickCount;
-						byte[] buf = new byte[9] { 0x42, 0x00, 0x00, 0x00, 0x81, 0x00, 0x00, 0x08, 0x00 };
+						byte[] buf = new byte[9] { (byte)Commands.Download, 0x00, 0x00, 0x00, 0x81, 0x00, 0x00, 0x08, 0x00 };
 						Port.Send(buf);
 					}
 					else {
-						if (TimesRetransmitted++ < 4) {
+						if (TimesRetransmitted++ < (int)Consts.TimesRetransmittedMax) {
 							TimeoutTimer.Start();
 							SendTime = Environment.TickCount;
-							Port.Send((byte)0x45);
+							Port.Send((byte)Commands.ToAckRepeat);
 						}
 						else {
 							Dialog.TimeoutOccured();
@@ -662,13 +662,13 @@ namespace WindowsApplication1
 	{
 		public uint Nr;
 
-		[System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.ByValArray, SizeConst = 1024)]
+		[System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.ByValArray, SizeConst = (int)Consts.PacketDataSize)]
 		public byte[] Data;
 		public UInt32 Crc;
 
 		public _Packet()
 		{
-			Data = new byte[1024];
+			Data = new byte[(int)Consts.PacketDataSize];
 		}
 	}
 

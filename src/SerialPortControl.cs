@@ -6,7 +6,7 @@ namespace WindowsApplication1 {
         private int NumberOfBytesToRead;
 
         public Delegate BytesReceived;
-        public byte[] SoftwareBuffer = new byte[1032];
+        public byte[] SoftwareBuffer = new byte[(int)Consts.PacketSize];
 
         public SerialPortControl() {
             SerialPort = new System.IO.Ports.SerialPort();
