@@ -581,8 +581,6 @@ namespace WindowsApplication1
             }
         }
 
-        delegate void SetClockCallback(object sender, System.Timers.ElapsedEventArgs e);
-
         private void HideExtraTabWithDelay(object sender, System.Timers.ElapsedEventArgs e)
         {
             Clock.Stop();
