@@ -13,7 +13,7 @@ using Xunit;
 namespace CallaviaEditor.Tests
 {
     /// <summary>
-    /// The serial jobs from the menus, against the panel stand-in (or a scripted peer for the error paths),
+    /// The serial commands from the menus, against the panel stand-in (or a scripted peer for the error paths),
     /// reached through the SerialPort stand-in that CALLAVIA_PORTS points at a loopback port.
     /// </summary>
     public class SerialTests
