@@ -359,7 +359,7 @@ namespace WindowsApplication1
 			SendTime = Environment.TickCount;
 
 			Dialog = new TrDialog(TrMode.Download, (int)Consts.PacketNumberMax, 1000);
-			System.Threading.Thread d = new System.Threading.Thread(ShowDialogDialog);
+			System.Threading.Thread d = new System.Threading.Thread(ShowTransmissionDialog);
 			d.Start();
 			TimeoutTimer.Start();
 			Port.Send((byte)Commands.Version);
@@ -373,7 +373,7 @@ namespace WindowsApplication1
 			PacketNumber = 0;
 
 			Dialog = new TrDialog(TrMode.Upload, (int)Consts.PacketNumberMax, 1000);
-			System.Threading.Thread d = new System.Threading.Thread(ShowDialogDialog);
+			System.Threading.Thread d = new System.Threading.Thread(ShowTransmissionDialog);
 			d.Start();
 			byte[] buf = new byte[9] { (byte)Commands.Upload, 0x00, 0x00, 0x00, 0x81, 0x00, 0x00, 0x08, 0x00 };
 			Port.Send(buf);
@@ -409,10 +409,10 @@ namespace WindowsApplication1
 		}
 
 		//====================================================================
-		void ShowDialogDialog()
+		void ShowTransmissionDialog()
 		{
 			if (Owner.InvokeRequired) {
-				Delegate d = ShowDialogDialog;
+				Delegate d = ShowTransmissionDialog;
 				Owner.Invoke(d);
 			}
 			else {
